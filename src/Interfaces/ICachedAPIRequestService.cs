@@ -19,6 +19,6 @@ namespace Brarovo.Front.Api.EfstaFr.Interfaces
         /// <param name="auditEvent"></param>
         /// <param name="user"></param>
         /// <param name="descriptionParams"></param>
-        void RegisterAudit(AuditEvent auditEvent, IUser user, params object[] descriptionParams);
+        void RegisterAudit(AuditEvent auditEvent, IUser user = null, params object[] descriptionParams);
     }
 }

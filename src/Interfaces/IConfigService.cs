@@ -1,7 +1,6 @@
 using System;
 using Brarovo.Front.Api.Data.Device;
 using Brarovo.Front.Api.Data.Device.Settings;
-using Brarovo.Front.Api.Attributes.JetBrains;
 using Brarovo.Front.Api.EfstaFr.Service.EfstServices;
 
 namespace Brarovo.Front.Api.EfstaFr.Interfaces

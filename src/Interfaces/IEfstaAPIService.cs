@@ -1,4 +1,3 @@
-using Brarovo.Front.Api.Attributes.JetBrains;
 using Brarovo.Front.Api.EfstaFr.Models;
 using Brarovo.Front.Api.EfstaFr.Service.Project.EfstaFrProtocol;
 

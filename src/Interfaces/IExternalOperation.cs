@@ -34,7 +34,7 @@ namespace Brarovo.Front.Api.EfstaFr.Interfaces
         /// documentJsn  - (<see cref="Data.Print.Document"/>)JSON-представление документа
         /// orderId - Id закрытого заказа
         /// </param>
-        byte[] SavePaymentTransaction((byte[] serailizedTransactionInfo, string docJsn, int orderId, Guid orderIdGuid) args);
+        byte[] SavePaymentTransaction((byte[] data, string id, int scheduledDatabase, Guid processId) args);
 
         /// <summary>
         /// Отправить информацию о транзакции из локальной БД
@@ -44,7 +44,7 @@ namespace Brarovo.Front.Api.EfstaFr.Interfaces
         /// documentJsn  - (<see cref="Data.Print.Document"/>)JSON-представление документа
         /// orderId - Id закрытого заказа
         /// </param>
-        byte[] SendPaymentTransaction((byte[] serailizedTransactionInfo, string docJsn, int orderId, Guid orderIdGuid) args);
+        byte[] SendPaymentTransaction((byte[] data, string id, int scheduledDatabase, Guid processId) args);
 
         /// <summary>
         /// Вызывает серверную операцию для сохранения транзакции

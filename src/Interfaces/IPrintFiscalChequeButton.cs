@@ -1,5 +1,4 @@
 using System;
-using Brarovo.Front.Api.Data.View;
 using Brarovo.Front.Api.UI;
 
 namespace Brarovo.Front.Api.EfstaFr.Interfaces

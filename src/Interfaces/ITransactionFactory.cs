@@ -14,7 +14,7 @@ namespace Brarovo.Front.Api.EfstaFr.Interfaces
         /// <summary>
         /// The description parameters are passed along for formatting the audit event description.
         /// </summary>
-        Audit CreateAudit(AuditEvent auditEvent, IUser user, params object[] descriptionParams);
+        Audit CreateAudit(AuditEvent auditEvent, IUser user = null, params object[] descriptionParams);
 
         Transaction CreateCafeSessionClosedTransaction(IUser cashier);
 

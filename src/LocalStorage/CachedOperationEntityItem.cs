@@ -3,7 +3,6 @@ using System.ComponentModel.DataAnnotations;
 using Brarovo.Front.Api.EfstaFr.Enums;
 using System;
 using System.ComponentModel.DataAnnotations.Schema;
-using Brarovo.Front.Api.EfstaFr.Service.Project.Exceptions;
 using Brarovo.Front.Api.EfstaFr.Service.Project.Helpers;
 
 namespace Brarovo.Front.Api.EfstaFr.LocalStorage

@@ -15,7 +15,6 @@ namespace Brarovo.Front.Api.EfstaFr.Service.CashRegister
     using Brarovo.Front.Api.Data.Print;
     using Brarovo.Front.Api.Data.Security;
     using Brarovo.Front.Api.Devices;
-    using Brarovo.Front.Api.EfstaFr.Exceptions;
     using Brarovo.Front.Api.EfstaFr.Extension;
     using Brarovo.Front.Api.EfstaFr.Interfaces;
     using Brarovo.Front.Api.EfstaFr.Models;
@@ -23,16 +22,13 @@ namespace Brarovo.Front.Api.EfstaFr.Service.CashRegister
     using Brarovo.Front.Api.EfstaFr.Service.Project;
     using Brarovo.Front.Api.EfstaFr.Service.Project.EfstaFrProtocol;
     using Brarovo.Front.Api.EfstaFr.Service.Project.Helpers;
-    using Brarovo.Front.Api.EfstaFr.Service.Project.Settings;
     using static EfstaFrCashRegister;
     using Brarovo.Front.Api.EfstaFr.Extension;
     using IoC = Microsoft.Extensions.DependencyInjection.ServiceProviderServiceExtensions;
     using Brarovo.Front.Api.UI;
-    using Brarovo.Front.Api.EfstaFr.Service.Project.Signature;
     using System.Xml.Serialization;
     using System.Xml.Linq;
     using System.Xml.XPath;
-    using Brarovo.Front.Api.EfstaFr.Service.CashRegister.FiscalOperations;
     using Brarovo.Front.Api.EfstaFr.Resources;
     using Newtonsoft.Json;
     using Brarovo.Front.Api.EfstaFr.LocalStorage;
@@ -41,7 +37,6 @@ namespace Brarovo.Front.Api.EfstaFr.Service.CashRegister
     using System.Collections.Generic;
     using System.Runtime.CompilerServices;
     using System.Reactive.Disposables;
-    using Brarovo.Front.Api.EfstaFr.Config;
 
     public sealed class EfstaFrCashRegister : ICashRegister
     {
@@ -235,7 +230,7 @@ namespace Brarovo.Front.Api.EfstaFr.Service.CashRegister
 
             // The service address comes from the device settings; Host and Port must both be set,
             // since their values are read without a null check.
-            _configService.UpdateEfrAddress(_settingsHelpers.Host.Value, (int)_settingsHelpers.Port.Value.Value, reason: "cash register settings");
+            _configService.UpdateEfrAddress(_settingsHelpers.Host.Value, (int)_settingsHelpers.Port.Value.Value, source: "cash register settings");
 
             DeviceId = deviceId;
         }
@@ -640,7 +635,7 @@ namespace Brarovo.Front.Api.EfstaFr.Service.CashRegister
 
             _settingsHelpers.Update(newSettings);
 
-            _configService.UpdateEfrAddress(_settingsHelpers.Host.Value, (int)_settingsHelpers.Port.Value.Value, reason: "cash register settings");
+            _configService.UpdateEfrAddress(_settingsHelpers.Host.Value, (int)_settingsHelpers.Port.Value.Value, source: "cash register settings");
 
             if (newSettings.Autorun)
             {

@@ -44,7 +44,7 @@ namespace Brarovo.Front.Api.EfstaFr.Service.EfstServices
         private readonly XmlSerializer Serializer = new XmlSerializer(typeof(Config));
 
 
-        public event EventHandler<(string NewHost, int NewPort)> EfrAddressChanged = (sender, e) => { };
+        public event EventHandler<(string host, int port)> EfrAddressChanged = (sender, e) => { };
 
         /// <summary>
         /// Every read reloads or recreates the file, so callers that edit a returned instance must

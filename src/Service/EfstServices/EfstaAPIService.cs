@@ -228,6 +228,11 @@ namespace Brarovo.Front.Api.EfstaFr.Service.EfstServices
                         dataStream.Write(dataBytes, 0, dataBytes.Length);
                     }
                 }
+                else if (httpMethod == "POST")
+                {
+                    // A bodiless POST still says so; without the header the service refuses it.
+                    request.ContentLength = 0;
+                }
 
             }
             catch (Exception e)

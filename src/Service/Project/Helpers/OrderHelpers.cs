@@ -7,14 +7,12 @@ using Brarovo.Front.Api.Data.Common;
 using Brarovo.Front.Api.Data.Orders;
 using Brarovo.Front.Api.Data.Print;
 using Brarovo.Front.Api.Data.Security;
-using Brarovo.Front.Api.Data.Views;
 using Brarovo.Front.Api.EfstaFr.Extension;
 using Brarovo.Front.Api.EfstaFr.Interfaces;
 using Brarovo.Front.Api.EfstaFr.Models;
 using Brarovo.Front.Api.EfstaFr.Resources;
 using Brarovo.Front.Api.EfstaFr.Service.CashRegister;
 using Brarovo.Front.Api.Exceptions;
-using Brarovo.Front.Api.Extensions;
 using Brarovo.Front.Api.UI;
 
 namespace Brarovo.Front.Api.EfstaFr.Service.Project.Helpers

@@ -16,8 +16,8 @@ namespace Brarovo.Front.Api.EfstaFr.Service.Project.ItemFactory
         private ServicePositionLine(IOrderServiceItem serviceItem)
             : base(serviceItem.Service,
                    serviceItem.Cost,
-                   price: null, //Серверу не известна цена услуги, эквайринго-терминал должен будет её сам посчитать
-                   productPrice: null, //Серверу не известна цена для продавца услуги, эквайринго-терминал должен будет её сам посчитать
+                   amount: null, //Серверу не известна цена услуги, эквайринго-терминал должен будет её сам посчитать
+                   price: null, //Серверу не известна цена для продавца услуги, эквайринго-терминал должен будет её сам посчитать
                    serviceItem.TaxPercent,
                    0 /*для дочерней позиции - ноль*/)
         {

@@ -1,8 +1,8 @@
 using Microsoft.Extensions.DependencyInjection;
 using System;
-using Brarovo.Front.Api.TallaTra.Extension;
+using Brarovo.Front.Api.EfstaFr.Extension;
 
-namespace Brarovo.Front.Api.TallaTra.Service.Project.Infrastructure
+namespace Brarovo.Front.Api.EfstaFr.Service.Project.Infrastructure
 {
     /// <summary>
     /// Owns the plugin's service provider and the hosted services started on it; disposing stops
@@ -30,27 +30,27 @@ namespace Brarovo.Front.Api.TallaTra.Service.Project.Infrastructure
         private void RegisterServices(IServiceCollection services)
         {
             services.AddSingleton<Interfaces.IPrintFiscalChequeButton, Helpers.PrintFiscalChequeButton>();
-            services.AddSingleton<Interfaces.ICachedAPIRequestService, ValneliaServices.CachedAPIRequestService>();
-            services.AddSingleton<Devices.IChequeTaskProcessor, ChequeTaskProcessors.TallaTraChequeTaskProcessor>();
+            services.AddSingleton<Interfaces.ICachedAPIRequestService, EfstServices.CachedAPIRequestService>();
+            services.AddSingleton<Devices.IChequeTaskProcessor, ChequeTaskProcessors.EfstaFrChequeTaskProcessor>();
             services.AddSingleton<Interfaces.IPrintDocumentGenerator, Helpers.PrintDocumentGenerator>();
             services.AddSingleton<Interfaces.IPluginContextWrapper, PluginContextWrapper>();
-            services.AddSingleton<Interfaces.ITransactionFactory, TallaTraProtocol.TransactionFactory>();
+            services.AddSingleton<Interfaces.ITransactionFactory, EfstaFrProtocol.TransactionFactory>();
             services.AddSingleton<Interfaces.IExternalOperation, Helpers.ExternalOperation>();
-            services.AddSingleton<Devices.ICashRegisterFactory, CashRegisterFactories.TallaTraFactory>();
+            services.AddSingleton<Devices.ICashRegisterFactory, CashRegisterFactories.EfstaFrFactory>();
             services.AddSingleton<CashRegisterFactories.ISettingsHelpers, Interfaces.SettingsHelpers>();
-            services.AddSingleton<Interfaces.IMeltaroAPIService, ValneliaServices.MeltaroAPIService>();
+            services.AddSingleton<Interfaces.IEfstaAPIService, EfstServices.EfstaAPIService>();
             services.AddSingleton<Interfaces.ICashierManager, CashierManager>();
             services.AddSingleton<Interfaces.IPrintDocument, PrintDocument>();
-            services.AddSingleton<Interfaces.IConfigService, ValneliaServices.ConfigService>();
-            services.AddSingleton<Interfaces.ICheckVersions, ValneliaServices.CheckVersions>();
+            services.AddSingleton<Interfaces.IConfigService, EfstServices.ConfigService>();
+            services.AddSingleton<Interfaces.ICheckVersions, EfstServices.CheckVersions>();
             services.AddSingleton<Interfaces.IOrderHelpers, Helpers.OrderHelpers>();
-            services.AddSingleton<Interfaces.ICacheService, ValneliaServices.CacheService>();
+            services.AddSingleton<Interfaces.ICacheService, EfstServices.CacheService>();
             services.AddSingleton<Interfaces.IAboutViewer, Ui.AboutViewer>();
             services.AddSingleton<Interfaces.IBtnHelpers, Helpers.BtnHelpers>();
             services.AddSingleton<Interfaces.IStorage, LocalStorage.Storage>();
             // Hosted services are registered last; each is started by StartHost once the provider
             // is built.
-            AppHostExtension.AddHostedService<ValneliaServices.SynchronizationService>(services);
+            AppHostExtension.AddHostedService<EfstServices.SynchronizationService>(services);
             AppHostExtension.AddHostedService<Subscription>(services);
         }
 

@@ -10,23 +10,23 @@ using Brarovo.Front.Api.Data.Payments;
 using Brarovo.Front.Api.Data.Print;
 using Brarovo.Front.Api.Data.Security;
 using Brarovo.Front.Api.Devices;
-using Brarovo.Front.Api.TallaTra.LocalStorage;
-using Brarovo.Front.Api.TallaTra.LocalStorage.Old;
+using Brarovo.Front.Api.EfstaFr.LocalStorage;
+using Brarovo.Front.Api.EfstaFr.LocalStorage.Old;
 using System.Linq;
 using System.Reactive.Concurrency;
 using System.Windows;
 using Brarovo.Front.Api.Data.Device;
-using Brarovo.Front.Api.TallaTra.Interfaces;
+using Brarovo.Front.Api.EfstaFr.Interfaces;
 using Brarovo.Front.Api.UI;
 using System.Globalization;
-using Brarovo.Front.Api.TallaTra.Extension;
-using Brarovo.Front.Api.TallaTra.Service.Project.TallaTraProtocol;
-using Brarovo.Front.Api.TallaTra.Service.Project.Helpers;
-using Brarovo.Front.Api.TallaTra.Service.ValneliaServices;
-using Brarovo.Front.Api.TallaTra.Resources;
-using Brarovo.Front.Api.TallaTra.Service.Project;
+using Brarovo.Front.Api.EfstaFr.Extension;
+using Brarovo.Front.Api.EfstaFr.Service.Project.EfstaFrProtocol;
+using Brarovo.Front.Api.EfstaFr.Service.Project.Helpers;
+using Brarovo.Front.Api.EfstaFr.Service.EfstServices;
+using Brarovo.Front.Api.EfstaFr.Resources;
+using Brarovo.Front.Api.EfstaFr.Service.Project;
 
-namespace Brarovo.Front.Api.TallaTra.Service.Project.Infrastructure
+namespace Brarovo.Front.Api.EfstaFr.Service.Project.Infrastructure
 {
     /// <summary>
     /// Hosted service that wires the plugin into the till: registers factories, processors, buttons
@@ -112,7 +112,7 @@ namespace Brarovo.Front.Api.TallaTra.Service.Project.Infrastructure
             _subscriptions.Add(_pluginContext.Operation.RegisterChequeTaskProcessor(chequeTaskProcessor));
             _subscriptions.Add(RestaurantHelpers.SubscribeRestaurantChanges());
             _subscriptions.Add(RestaurantHelpers.SubscribeTerminalChanges());
-            _subscriptions.Add(_pluginContext.Operation.AddButtonToPluginsMenu(TallaTraResources.CertificationDetails,
+            _subscriptions.Add(_pluginContext.Operation.AddButtonToPluginsMenu(EfstaFrResources.CertificationDetails,
                 x => aboutViewer.Show(x.Item1)));
             _subscriptions.Add(printFiscalChequeButton.RegisterButton());
             // Scan keeps the last two users seen. On each change the old "prev" becomes "me" and
@@ -147,10 +147,10 @@ namespace Brarovo.Front.Api.TallaTra.Service.Project.Infrastructure
             }));
             _subscriptions.Add(orderHelpers.SubscribeOnOrderChanges());
             _subscriptions.Add(_pluginContext.Operation.RegisterBeforeFormatDocumentHandler(Helpers.BeforeFormatDocumentHandler.Register));
-            _subscriptions.Add(_pluginContext.Operation.AddButtonToClosedOrderScreen(TallaTraResources.PrintFiscalCheque,
+            _subscriptions.Add(_pluginContext.Operation.AddButtonToClosedOrderScreen(EfstaFrResources.PrintFiscalCheque,
                 x => btnHelpers.BtnPrintReceipt(x.Item1, x.Item2, x.Item3),
                 BtnHelpers.PrintReceiptCopyIcon));
-            _subscriptions.Add(_pluginContext.Operation.AddButtonToPastOrderScreen(TallaTraResources.PrintFiscalCheque,
+            _subscriptions.Add(_pluginContext.Operation.AddButtonToPastOrderScreen(EfstaFrResources.PrintFiscalCheque,
                 x => btnHelpers.BtnPrintReceipt(x.Item1, x.Item2),
                 BtnHelpers.PrintReceiptCopyIcon));
             

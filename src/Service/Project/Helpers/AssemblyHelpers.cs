@@ -2,7 +2,7 @@ using System;
 using System.Reflection;
 using JetBrains.Annotations;
 
-namespace Brarovo.Front.Api.TallaTra.Service.Project.Helpers
+namespace Brarovo.Front.Api.EfstaFr.Service.Project.Helpers
 {
     internal static class AssemblyHelpers
     {

@@ -1,10 +1,10 @@
 using Brarovo.Front.Api.Data.Print;
-using Brarovo.Front.Api.TallaTra.Extension;
+using Brarovo.Front.Api.EfstaFr.Extension;
 using System;
 using System.Linq;
 using System.Xml.Linq;
 
-namespace Brarovo.Front.Api.TallaTra.Service.Project.Helpers
+namespace Brarovo.Front.Api.EfstaFr.Service.Project.Helpers
 {
     /// <summary>
     /// Runs before each document is formatted and replaces flagged documents with an empty
