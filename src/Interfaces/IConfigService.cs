@@ -33,5 +33,10 @@ namespace Brarovo.Front.Api.EfstaFr.Interfaces
         /// Сохранить настройки
         /// </summary>
         void Save();
+
+        /// <summary>
+        /// Сохранить изменённую конфигурацию
+        /// </summary>
+        Config Save(Config config);
     }
 }

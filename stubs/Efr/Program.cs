@@ -95,7 +95,9 @@ namespace Efr
                 reply = ErrorReply(path, parsed, "BAD", "The request could not be read: " + e.Message);
             }
 
-            Console.WriteLine($"{DateTime.Now:HH:mm:ss} {request.HttpMethod} {request.Url.PathAndQuery} -> {status} {Summary(reply)}");
+            var audit = parsed?["Audit"] as JObject;
+            Console.WriteLine($"{DateTime.Now:HH:mm:ss} {request.HttpMethod} {request.Url.PathAndQuery} -> {status} {Summary(reply)}" +
+                (audit == null ? "" : $" Audit {audit["Code"]}: {audit["Dsc"]}"));
 
             var bytes = Encoding.UTF8.GetBytes(reply.ToString(Formatting.None));
             var response = context.Response;

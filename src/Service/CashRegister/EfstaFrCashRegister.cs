@@ -456,7 +456,7 @@ namespace Brarovo.Front.Api.EfstaFr.Service.CashRegister
             // The stored payment is removed only after the void is accepted, so a failed void
             // leaves the payment available for another refund attempt, and a completed refund lets
             // the order be paid again.
-            _storage.RemovePaymentTransaction(chequeTask.OrderId);
+            _storage.RemovePaymentTransaction(order.Id);
 
             document = _printDocument.GenerateReceiptDocument(transaction, efrRootTransactionCompletion, order);
 

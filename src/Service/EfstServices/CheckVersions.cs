@@ -47,9 +47,10 @@ namespace Brarovo.Front.Api.EfstaFr.Service.EfstServices
             // The versions are saved only after both audits are registered; an exception from
             // RegisterAudit leaves the old values, so the change is reported again on the next
             // start.
-            _configService.Config.LastAppVersion = currentAppVersion;
-            _configService.Config.LastPluginVersion = currentPluginVersion;
-            _configService.Save();
+            var config = _configService.Config;
+            config.LastAppVersion = currentAppVersion;
+            config.LastPluginVersion = currentPluginVersion;
+            _configService.Save(config);
         }
 
         private void HandleVersionChange(

@@ -101,7 +101,7 @@ namespace Brarovo.Front.Api.EfstaFr.Service.EfstServices
             }
         }
 
-        private Config Save(Config config)
+        public Config Save(Config config)
         {
             string content;
             try
