@@ -215,8 +215,10 @@ namespace Tests
         {
             _till.Host.Print(_till.Host.BillPrinter, new Document { Markup = XElement.Parse("<doc><section name=\"NoPrint\"/><line/></doc>") }, false);
             Assert.Equal("<noprint />", LastPrinted);
-            _till.Host.Print(_till.Host.BillPrinter, new Document { Markup = XElement.Parse("<doc><line/></doc>") }, false);
+            _till.Host.Print(_till.Host.BillPrinter, new Document { Markup = XElement.Parse("<doc><section/><line/></doc>") }, false);
             Assert.Contains("<line />", LastPrinted);
+            _till.Host.Print(_till.Host.ReceiptPrinter, new Document { Markup = XElement.Parse("<pulse><section name=\"noprint\"/></pulse>") }, false);
+            Assert.StartsWith("<pulse>", LastPrinted);
         }
 
         [Fact]

@@ -16,6 +16,7 @@ using Brarovo.Front.Api.Data.Payments;
 using Brarovo.Front.Api.Devices;
 using Brarovo.Front.Api.EfstaFr;
 using Brarovo.Front.Api.Host;
+using Newtonsoft.Json;
 using Xunit;
 
 namespace Tests
@@ -74,7 +75,9 @@ namespace Tests
 
         public static CashRegisterSettings Settings(params (string Name, object Value)[] values)
         {
-            var settings = Brarovo.Front.Api.EfstaFr.Interfaces.SettingsHelpers.CreateDefault();
+            // A copy, as the till keeps its own: the defaults are the plug-in's static settings.
+            var settings = JsonConvert.DeserializeObject<CashRegisterSettings>(
+                JsonConvert.SerializeObject(Brarovo.Front.Api.EfstaFr.Interfaces.SettingsHelpers.CreateDefault(), HostData.JsonSettings), HostData.JsonSettings);
             foreach (var (name, value) in values)
             {
                 switch (settings.Settings.Single(s => s.Name == name))
