@@ -84,17 +84,7 @@ internal static class Program
                 break;
             case "register": // register Host=127.0.0.1 Port=5618 ...: the cash register of the plug-in's factory
                 var factory = _host.CashRegisterFactories.Single();
-                var settings = JsonConvert.DeserializeObject<CashRegisterSettings>(
-                    JsonConvert.SerializeObject(factory.DefaultDeviceSettings, HostData.JsonSettings), HostData.JsonSettings);
-                foreach (var pair in words.Skip(1).Select(w => w.Split('=')))
-                {
-                    switch (settings.Settings.Single(s => s.Name == pair[0]))
-                    {
-                        case DeviceStringSetting s: s.Value = pair[1]; break;
-                        case DeviceNumberSetting n: n.Value = decimal.Parse(pair[1], CultureInfo.InvariantCulture); break;
-                        case DeviceBooleanSetting b: b.Value = bool.Parse(pair[1]); break;
-                    }
-                }
+                var settings = InMemoryHost.Settings(factory, words.Skip(1).Select(w => w.Split('=')).Select(p => (p[0], p[1])).ToArray());
                 _cashRegister = _host.CreateCashRegister(factory.FactoryCode, new CashRegisterInfo { Id = Guid.NewGuid(), Name = "Till register", Number = 1 }, settings);
                 Console.WriteLine($"Host: {factory.Description} register: {Describe(_cashRegister.GetDeviceInfo())}");
                 break;

@@ -49,7 +49,7 @@ namespace Tests
         {
             var factory = _till.Host.CashRegisterFactories.Single();
             Assert.Equal("EFSTA [FR]", factory.FactoryCode);
-            var settings = Settings(("Host", "localhost"), ("Port", _till.EfrPort), ("SIRET", "12345678900012"));
+            var settings = _till.Settings(("Host", "localhost"), ("Port", _till.EfrPort), ("SIRET", "12345678900012"));
             settings.Autorun = false;
             var register = _till.Host.CreateCashRegister(factory.FactoryCode, new CashRegisterInfo { Id = Guid.NewGuid(), Name = "Second" }, settings);
             Assert.Equal(State.Stopped, register.GetDeviceInfo().State);
@@ -224,7 +224,7 @@ namespace Tests
         [Fact]
         public void ToggleDecidesWhetherTheReceiptIsPrinted()
         {
-            var withoutPopup = Settings(("Host", "localhost"), ("Port", _till.EfrPort), ("SIRET", "12345678900012"), ("PrintReceiptPopup", false));
+            var withoutPopup = _till.Settings(("Host", "localhost"), ("Port", _till.EfrPort), ("SIRET", "12345678900012"), ("PrintReceiptPopup", false));
             _till.CashRegister.Setup(withoutPopup);
             try
             {
@@ -238,7 +238,7 @@ namespace Tests
             }
             finally
             {
-                _till.CashRegister.Setup(Settings(("Host", "localhost"), ("Port", _till.EfrPort), ("SIRET", "12345678900012")));
+                _till.CashRegister.Setup(_till.Settings(("Host", "localhost"), ("Port", _till.EfrPort), ("SIRET", "12345678900012")));
             }
         }
 

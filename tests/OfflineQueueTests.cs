@@ -16,9 +16,9 @@ namespace Tests
         {
             var order = _till.NewOrder(new[] { Product("Soupe", 1, 7, 10) });
             // The register pointed at a port nothing answers on: EFR is unreachable.
-            _till.CashRegister.Setup(Settings(("Host", "localhost"), ("Port", FreePort())));
+            _till.CashRegister.Setup(_till.Settings(("Host", "localhost"), ("Port", FreePort())));
             _till.Host.StornOrder(order);
-            _till.CashRegister.Setup(Settings(("Host", "localhost"), ("Port", _till.EfrPort), ("SIRET", "12345678900012")));
+            _till.CashRegister.Setup(_till.Settings(("Host", "localhost"), ("Port", _till.EfrPort), ("SIRET", "12345678900012")));
 
             var ended = _till.WaitForEfr("Audit 125: All data synced with EFR after reconnection");
             string[] lines;

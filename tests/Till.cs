@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.Diagnostics;
+using System.Globalization;
 using System.IO;
 using System.Linq;
 using System.Net;
@@ -16,7 +17,6 @@ using Brarovo.Front.Api.Data.Payments;
 using Brarovo.Front.Api.Devices;
 using Brarovo.Front.Api.EfstaFr;
 using Brarovo.Front.Api.Host;
-using Newtonsoft.Json;
 using Xunit;
 
 namespace Tests
@@ -73,22 +73,8 @@ namespace Tests
             return port;
         }
 
-        public static CashRegisterSettings Settings(params (string Name, object Value)[] values)
-        {
-            // A copy, as the till keeps its own: the defaults are the plug-in's static settings.
-            var settings = JsonConvert.DeserializeObject<CashRegisterSettings>(
-                JsonConvert.SerializeObject(Brarovo.Front.Api.EfstaFr.Interfaces.SettingsHelpers.CreateDefault(), HostData.JsonSettings), HostData.JsonSettings);
-            foreach (var (name, value) in values)
-            {
-                switch (settings.Settings.Single(s => s.Name == name))
-                {
-                    case DeviceStringSetting s: s.Value = (string)value; break;
-                    case DeviceNumberSetting n: n.Value = Convert.ToDecimal(value); break;
-                    case DeviceBooleanSetting b: b.Value = (bool)value; break;
-                }
-            }
-            return settings;
-        }
+        public CashRegisterSettings Settings(params (string Name, object Value)[] values) =>
+            InMemoryHost.Settings(Host.CashRegisterFactories.Single(), values.Select(v => (v.Name, Convert.ToString(v.Value, CultureInfo.InvariantCulture))).ToArray());
 
         /// <summary>Starts the EFR stand-in; what it prints, one line a request, goes to EfrLines.</summary>
         public void StartEfr()

@@ -159,6 +159,26 @@ namespace Brarovo.Front.Api.Host
             CurrentUserChangedSubject.OnNext(user);
         }
 
+        /// <summary>
+        /// The factory's default settings as the till's settings screen copies them, with the
+        /// values the user typed in by setting name.
+        /// </summary>
+        public static CashRegisterSettings Settings(ICashRegisterFactory factory, params (string Name, string Value)[] values)
+        {
+            var settings = JsonConvert.DeserializeObject<CashRegisterSettings>(
+                JsonConvert.SerializeObject(factory.DefaultDeviceSettings, HostData.JsonSettings), HostData.JsonSettings);
+            foreach (var (name, value) in values)
+            {
+                switch (settings.Settings.Single(s => s.Name == name))
+                {
+                    case DeviceStringSetting s: s.Value = value; break;
+                    case DeviceNumberSetting n: n.Value = decimal.Parse(value, CultureInfo.InvariantCulture); break;
+                    case DeviceBooleanSetting b: b.Value = bool.Parse(value); break;
+                }
+            }
+            return settings;
+        }
+
         public ICashRegister CreateCashRegister(string factoryCode, CashRegisterInfo info, CashRegisterSettings settings)
         {
             var factory = CashRegisterFactories.Single(f => f.FactoryCode == factoryCode);
