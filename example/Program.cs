@@ -6,7 +6,6 @@
 // Each script line is one action; '#' starts a comment. Answers to the prompts an action shows are
 // given before it with "answer TEXT" (yes, no, ok, cancel or typed text).
 using System;
-using System.Collections.Generic;
 using System.Globalization;
 using System.IO;
 using System.Linq;
@@ -14,7 +13,6 @@ using System.Reflection;
 using System.Threading;
 using Brarovo.Front.Api;
 using Brarovo.Front.Api.Data.Device;
-using Brarovo.Front.Api.Data.Device.Settings;
 using Brarovo.Front.Api.Data.Orders;
 using Brarovo.Front.Api.Data.Organization;
 using Brarovo.Front.Api.Devices;

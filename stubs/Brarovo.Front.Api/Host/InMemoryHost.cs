@@ -354,14 +354,20 @@ namespace Brarovo.Front.Api.Host
             var caller = Data.Terminals.FirstOrDefault(t => t.Id.ToString() == context.Request.Headers["Terminal"]);
             try
             {
-                if (!_externalOperations.TryGetValue((parts[0], parts[1]), out var handler))
-                    throw new ExternalOperationFailedException($"No operation {parts[0]}.{parts[1]} on {CurrentTerminal.Name}.");
-                Reply(context, 200, handler(body, caller));
+                Reply(context, 200, RunHere(parts[0], parts[1], body, caller));
             }
             catch (Exception e)
             {
                 Reply(context, 500, e.Message);
             }
+        }
+
+        /// <summary>Runs an operation registered on this terminal, with its argument and answer as JSON.</summary>
+        private string RunHere(string serviceName, string methodName, string json, ITerminal caller)
+        {
+            if (!_externalOperations.TryGetValue((serviceName, methodName), out var handler))
+                throw new ExternalOperationFailedException($"No operation {serviceName}.{methodName} on {CurrentTerminal.Name}.");
+            return handler(json, caller);
         }
 
         private static void Reply(HttpListenerContext context, int status, string text)
@@ -396,9 +402,7 @@ namespace Brarovo.Front.Api.Host
             string answer;
             if (Equals(terminal, CurrentTerminal))
             {
-                if (!_externalOperations.TryGetValue((serviceName, methodName), out var handler))
-                    throw new ExternalOperationFailedException($"No operation {serviceName}.{methodName} on {CurrentTerminal.Name}.");
-                answer = handler(json, CurrentTerminal);
+                answer = RunHere(serviceName, methodName, json, CurrentTerminal);
             }
             else
             {
