@@ -320,11 +320,11 @@ namespace Brarovo.Front.Api.EfstaFr
             {
                 var transact = new TransactionInfo(transaction, completion);
                 var serialized = JsonHelper.SerializeToJson(transact, true);
-                EfstaFrPlugin.DataStorage.CreatePaymentTransaction(chequeTask.OrderId, serialized);
+                EfstaFrPlugin.DataStorage.CreatePaymentTransaction(order.Id, serialized);
             }
             else
             {
-                EfstaFrPlugin.DataStorage.RemovePaymentTransaction(chequeTask.OrderId);
+                EfstaFrPlugin.DataStorage.RemovePaymentTransaction(order.Id);
             }
 
             // The bill printer of the order's first section is tried first, then the receipt
@@ -358,8 +358,8 @@ namespace Brarovo.Front.Api.EfstaFr
 
         /// <summary>
         /// Closes the shift. When no session is passed in, it is resolved from the configured
-        /// device id, which then must have a value. If no session is open, session is null and the
-        /// audit call fails, after the close has already been registered with the service.
+        /// device id, which then must have a value. If no session is open, the Z report is refused
+        /// before anything reaches the service.
         /// </summary>
         public CashRegisterResult DoZReport(ICafeSession cafeSession, ZReportTask task, IUser cashier, IViewManager viewManager)
         {
@@ -372,7 +372,7 @@ namespace Brarovo.Front.Api.EfstaFr
             if (cafeSession == null)
             {
                 cashRegister = PluginContext.Operations.GetCashRegisterInfoById(this.settings.DeviceId.Value);
-                session = PluginContext.Operations.TryGetCafeSessionByCashRegister(cashRegister);
+                session = PluginContext.Operations.TryGetCafeSessionByCashRegister(cashRegister) ?? throw new DeviceException(EfstaFrResources.CafeSessionIsClosedError);
             }
             else
             {

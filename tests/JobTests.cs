@@ -123,7 +123,9 @@ namespace Tests
 
             Assert.Contains("Z_REPORT", LastPrinted);
             _till.WaitForEfr($"Audit 170: Cash shift closure #{session.Number}");
-            Assert.True(_till.EfrCount("Closing") > 0);
+            var closings = _till.EfrCount("Closing");
+            Assert.Throws<DeviceException>(() => _till.CashRegister.DoZReport(null, new ZReportTask(), _till.Host.CurrentUser));
+            Assert.Equal(closings, _till.EfrCount("Closing")); // no open shift: nothing is closed
             _till.Host.OpenShift(_till.CashRegister);
         }
 
@@ -150,6 +152,11 @@ namespace Tests
 
             Assert.Contains("Void", _till.WaitForEfr("T -32.00"));
             Assert.Null(new Storage().TryGetPaymentTransaction(order.Id));
+
+            var resolved = _till.NewOrder(new[] { Product("Tartare", 1, 16, 10) }, ("Cash", 20));
+            _till.Host.ViewManager.Answers.Enqueue("ok");
+            _till.Host.DoCheque(_till.CashRegister, resolved, pastOrder: true);
+            Assert.NotNull(new Storage().TryGetPaymentTransaction(resolved.Id));
         }
 
         [Fact]

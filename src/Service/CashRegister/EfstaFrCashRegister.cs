@@ -151,7 +151,7 @@ namespace Brarovo.Front.Api.EfstaFr.Service.CashRegister
             if (cafeSession == null)
             {
                 cashRegisterInfo = PluginContext.Operations.GetCashRegisterInfoById(_settingsHelpers.DeviceId);
-                session = PluginContext.Operations.TryGetCafeSessionByCashRegister(cashRegisterInfo);
+                session = PluginContext.Operations.TryGetCafeSessionByCashRegister(cashRegisterInfo) ?? throw new DeviceException(EfstaFrResources.CafeSessionIsClosedError);
             }
             else
             {
@@ -179,8 +179,6 @@ namespace Brarovo.Front.Api.EfstaFr.Service.CashRegister
 
             _efstaAPIService.CheckError(efrRootTransactionCompletion.TraC.Result);
 
-            // When no session is passed and none is open on this register, session is null here
-            // and this line throws after the closing was already registered.
             _cachedAPIRequestService.RegisterAudit(AuditEvent.CafeSessionClosed, cashier, session.Number, session.OpenTime.ToCustomString());
 
             _print.Print(PluginContext.Operations.GetReportPrinter(), reportDocument, cashier);
@@ -391,7 +389,7 @@ namespace Brarovo.Front.Api.EfstaFr.Service.CashRegister
             // to a sale the service accepted. The refund path reads this stored TransactionInfo to
             // build the void, so the JSON shape must stay compatible with TryParseJson in
             // DoRefund.
-            _cashierManager.SaveTransaction(chequeTask.OrderId, transactionInfoJson, documentJson);
+            _cashierManager.SaveTransaction(order.Id, transactionInfoJson, documentJson);
 
             return GetCashRegisterData(efrRootTransactionCompletion.TraC.SimpleReceipt.DocumentNumber);
         }

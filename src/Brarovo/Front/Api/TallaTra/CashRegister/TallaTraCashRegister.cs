@@ -97,7 +97,8 @@ namespace Brarovo.Front.Api.TallaTra.CashRegister
             {
                 // DeviceId.Value throws if the settings carry no device id.
                 cashRegisterInfo = PluginContext.Operations.GetCashRegisterInfoById(DeviceSettings.DeviceId.Value);
-                actualCafeSession = PluginContext.Operations.TryGetCafeSessionByCashRegister(cashRegisterInfo);
+                actualCafeSession = PluginContext.Operations.TryGetCafeSessionByCashRegister(cashRegisterInfo)
+                                    ?? throw new DeviceException(TallaTraResources.CafeSessionIsClosedError);
             }
             else
             {
@@ -368,10 +369,9 @@ namespace Brarovo.Front.Api.TallaTra.CashRegister
             var transactionInfoJson = JsonHelper.SerializeToJson(new TransactionInfo(transaction, completion), true);
             document = PrintDocumentGenerator.GenerateReceiptDocument(transaction, completion, order);
             var documentJson = JsonConvert.SerializeObject(document);
-            // The stored transaction is keyed by chequeTask.OrderId, while the lookup above uses
-            // order.Id. These are the same only when the order was found directly and not through
-            // the LastOrderId_ mapping.
-            TallaTraPlugin.DataStorage.CreatePaymentTransaction(chequeTask.OrderId, transactionInfoJson, documentJson);
+            // The stored transaction is keyed by order.Id, as the lookup above, also when the order
+            // was found through the LastOrderId_ mapping.
+            TallaTraPlugin.DataStorage.CreatePaymentTransaction(order.Id, transactionInfoJson, documentJson);
 
             return GetCashRegisterData(completion.TraC.SimpleReceipt.DocumentNumber);
         }
@@ -441,7 +441,7 @@ namespace Brarovo.Front.Api.TallaTra.CashRegister
             // The stored sale is removed only after the void succeeds, because CheckError throws
             // on failure first. A failed void can therefore be retried, and a second refund of the
             // same order is refused.
-            TallaTraPlugin.DataStorage.RemovePaymentTransaction(chequeTask.OrderId);
+            TallaTraPlugin.DataStorage.RemovePaymentTransaction(order.Id);
             document = PrintDocumentGenerator.GenerateReceiptDocument(transaction, completion, order);
 
             return GetCashRegisterData(completion.TraC.SimpleReceipt.DocumentNumber);
