@@ -73,18 +73,22 @@ namespace Tests
             var task = new ChequeTask
             {
                 OrderId = Guid.NewGuid(), IsRefund = true,
-                Sales = { new ChequeSale { Name = "Café", Amount = 1, Sum = 2 }, new ChequeSale { Name = "Café", Amount = 1, Sum = 2 } },
-                CashPayments = { new ChequePayment { Name = "Cash", Sum = 4 } }
+                Sales = { new ChequeSale { Name = "Café", Amount = 1, Sum = 2 }, new ChequeSale { Name = "Café", Amount = 2, Sum = 4 } },
+                CashPayments = { new ChequePayment { Name = "Cash", Sum = 6 } }
             };
 
             var refund = _factory.CreateOrderTransactionVoid(task, null, info, "Cold").SimpleReceipt;
 
             var line = Assert.Single(refund.Positions);
-            Assert.Equal(("Café", "4.00", "2.000", "2.00", "B"), (line.Description, line.Amount, line.Quantity, line.Price, line.TaxGroup));
+            Assert.Equal(("Café", "6.00", "3.000", "2.00", "B"), (line.Description, line.Amount, line.Quantity, line.Price, line.TaxGroup));
             Assert.Equal(2, refund.PositionsCount);
-            Assert.Equal("4.00", Assert.Single(refund.Payments).Amount);
+            Assert.Equal("6.00", Assert.Single(refund.Payments).Amount);
             Assert.True(refund.VoidTransaction);
             Assert.Equal(("7", "75-Till1-7", "Cold"), (refund.RefTransactionNumber, refund.RefFiscalNumber, refund.Reason));
+
+            task.Sales.Add(new ChequeSale { Name = "Thé glacé", Amount = 1, Sum = 4 });
+            var unsold = Assert.Throws<InvalidOperationException>(() => _factory.CreateOrderTransactionVoid(task, null, info, "Cold"));
+            Assert.Equal("Refunded sale 'Thé glacé' is not in the original transaction.", unsold.Message);
         }
 
         [Fact]

@@ -126,7 +126,7 @@ namespace Brarovo.Front.Api.EfstaFr.EfstaFrProtocol
 		public static Transaction CreateOrderTransaction(ChequeTask chequeTask, IOrder order, IUser cashier)
 		{
 			var positionLines = GetPositionLines(order);
-			var payments = order.Payments.Where(p => p.Status != PaymentStatus.Deleted || !(p.Status == PaymentStatus.Preprocessed)).ToList();
+			var payments = order.Payments.Where(p => p.Status != PaymentStatus.Deleted && p.Status != PaymentStatus.Preprocessed).ToList();
 			// Overpayment becomes change. For example, payments of 20.00 against a ResultSum of
 			// 17.00 give a changeSum of 3.00.
 			var changeSum = payments.Sum(p => p.Sum) - order.ResultSum;

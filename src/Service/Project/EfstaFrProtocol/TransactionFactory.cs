@@ -150,9 +150,11 @@ namespace Brarovo.Front.Api.EfstaFr.Service.Project.EfstaFrProtocol
             var lines = new List<PositionLine>();
             foreach (var sale in chequeTask.Sales)
             {
-                // Sold lines are matched to original lines by exact description. Amount and
-                // quantity are overwritten with the refunded values.
-                var positionLine = original.SimpleReceipt.Positions.FirstOrDefault(x => x.Description.Equals(sale.Name));
+                // Sold lines are matched to original lines by exact description. Each sale gets its
+                // own line with the original price and tax group and the refunded amount and quantity.
+                var originalLine = original.SimpleReceipt.Positions.FirstOrDefault(x => x.Description.Equals(sale.Name))
+                    ?? throw new InvalidOperationException($"Refunded sale '{sale.Name}' is not in the original transaction.");
+                var positionLine = new PositionLine { Description = originalLine.Description, Price = originalLine.Price, TaxGroup = originalLine.TaxGroup };
                 positionLine.Amount = sale.Sum.Value.ToMoneyString();
                 positionLine.Quantity = sale.Amount.Value.ToQuantityString();
                 lines.Add(positionLine);
