@@ -174,6 +174,11 @@ namespace Tests
             Assert.Contains("right=\"2\"", LastPrinted); // the second copy
             order.Status = OrderStatus.CLOSED;
             Assert.False(_till.Host.Bill(order));
+
+            var delivery = _till.NewOrder(new[] { Product("Café", 1, 2, 10) });
+            delivery.Tables.Clear(); // a delivery order sits at no table
+            Assert.True(_till.Host.Bill(delivery));
+            Assert.Contains("NOTE", LastPrinted);
         }
 
         [Fact]

@@ -75,7 +75,8 @@ namespace Tests
         [Fact]
         public void TheOtherTerminalTakesTheEfrAddressOfTheMainOne()
         {
-            var (exitCode, _, dir) = RunTill2("logon Bob\nstop\n");
+            var (exitCode, _, dir) = RunTill2("logon Bob\nstop\n", d => // an old store without its table holds no records
+                SQLiteConnection.CreateFile(Path.Combine(Directory.CreateDirectory(Path.Combine(d, "storage", "Brarovo.Front.Api.EfstaFr")).FullName, "Storage.sdf")));
 
             Assert.Equal(0, exitCode);
             Assert.Contains($"<Port>{_till.EfrPort}</Port>", File.ReadAllText(Path.Combine(dir, "configs", "config.xml")));

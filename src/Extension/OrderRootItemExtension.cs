@@ -11,15 +11,15 @@ namespace Brarovo.Front.Api.EfstaFr.Extension
     internal static class OrderRootItemExtension
     {
         /// <summary>
-        /// Throws when order is null and takes the first table, so an order with no tables also
-        /// throws; more than one section holding that table throws as well.
+        /// Throws when order is null and takes the first table; an order with no tables has no
+        /// section. More than one section holding that table throws.
         /// </summary>
         public static IRestaurantSection GetFirstSectionOrDefault(this IOrder order)
         {
             return order != null
                 ? PluginContext.Operations
                 .GetTerminalsGroupRestaurantSections(RestaurantHelpers.CurrentGroup)
-                .SingleOrDefault(s => s.Tables.Contains(order.Tables[0]))
+                .SingleOrDefault(s => s.Tables.Contains(order.Tables.FirstOrDefault()))
                 : throw new ArgumentNullException(nameof(order));
         }
 

@@ -44,10 +44,10 @@ namespace Brarovo.Front.Api.EfstaFr.Helpers
                 throw new ArgumentNullException(nameof(order));
             }
             var sections = PluginContext.Operations.GetTerminalsGroupRestaurantSections(RestaurantHelpers.CurrentGroup);
-            // Only the first table of the order is used, so an order with no tables throws here.
+            // Only the first table of the order is used; an order with no tables has no section.
             // SingleOrDefault throws if more than one section of the group contains that table,
             // and returns null if none does.
-            var terminalSection = sections.SingleOrDefault(s => s.Tables.Contains(order.Tables[0]));
+            var terminalSection = sections.SingleOrDefault(s => s.Tables.Contains(order.Tables.FirstOrDefault()));
 
             return terminalSection;
         }

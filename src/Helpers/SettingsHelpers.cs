@@ -14,7 +14,7 @@ namespace Brarovo.Front.Api.EfstaFr.Helpers
     /// </summary>
     public static class SettingsHelpers
     {
-        private static readonly DeviceNumberSetting DefaultPort = new DeviceNumberSetting
+        private static DeviceNumberSetting DefaultPort => new DeviceNumberSetting
         {
             Name = "Port",
             Label = "Port",
@@ -24,21 +24,21 @@ namespace Brarovo.Front.Api.EfstaFr.Helpers
             SettingKind = DeviceNumberSettingKind.Whole
         };
 
-        private static readonly DeviceBooleanSetting PrintFiscalReceipt = new DeviceBooleanSetting
+        private static DeviceBooleanSetting PrintFiscalReceipt => new DeviceBooleanSetting
         {
             Name = nameof(PrintFiscalReceipt),
             Value = true,
             Label = EfstaFrResources.PrintFiscalReceiptButtonActiveTitleText
         };
 
-        private static readonly DeviceBooleanSetting PrintReceiptPopup = new DeviceBooleanSetting
+        private static DeviceBooleanSetting PrintReceiptPopup => new DeviceBooleanSetting
         {
             Name = nameof(PrintReceiptPopup),
             Value = true,
             Label = EfstaFrResources.PrintReceiptPopupDialogTitle
         };
 
-        private static readonly DeviceStringSetting DefaultHost = new DeviceStringSetting
+        private static DeviceStringSetting DefaultHost => new DeviceStringSetting
         {
             Name = "Host",
             Label = "Host",
@@ -46,7 +46,7 @@ namespace Brarovo.Front.Api.EfstaFr.Helpers
             MaxLength = 255
         };
 
-        private static readonly DeviceStringSetting DefaultSIRET = new DeviceStringSetting
+        private static DeviceStringSetting DefaultSIRET => new DeviceStringSetting
         {
             Name = "SIRET",
             Label = EfstaFrResources.SIRET,
@@ -55,10 +55,10 @@ namespace Brarovo.Front.Api.EfstaFr.Helpers
         };
 
         /// <summary>
-        /// Shared list instance. CreateDefault hands out this same list, so changing one settings
-        /// object's tax items changes the default too.
+        /// A new list on each use, so changing one settings object's tax items leaves the default
+        /// and other settings as they are.
         /// </summary>
-        public static readonly List<FiscalRegisterTaxItem> DefaultTaxItems = new List<FiscalRegisterTaxItem>
+        public static List<FiscalRegisterTaxItem> DefaultTaxItems => new List<FiscalRegisterTaxItem>
         {
             new FiscalRegisterTaxItem("A", true, false, 20.0m, "Normal 20%"),
             new FiscalRegisterTaxItem("B", true, false, 10.0m, "Intermédiare 10%"),
@@ -68,8 +68,8 @@ namespace Brarovo.Front.Api.EfstaFr.Helpers
         };
 
         /// <summary>
-        /// The settings list holds the static default objects themselves, so editing a Value in it
-        /// also changes the fallback that GetCustomSetting returns.
+        /// Each call builds new setting objects, so editing a Value in one settings object changes
+        /// neither another device's settings nor the fallback that GetCustomSetting returns.
         /// </summary>
         public static CashRegisterSettings CreateDefault()
         {

@@ -12,18 +12,23 @@ namespace Brarovo.Front.Api.EfstaFr.LocalStorage
     /// two-argument constructor leaves at zero.
     /// </summary>
     [Table("CachedOperations")]
+    [System.Data.Linq.Mapping.Table(Name = "CachedOperations")]
     internal sealed class CachedOperationEntityItem
     {
         [Key]
+        [System.Data.Linq.Mapping.Column(IsPrimaryKey = true, IsDbGenerated = true)]
         public int Id { get; set; }
 
         [JsonProperty("Index")]
+        [System.Data.Linq.Mapping.Column]
         public int Index { get; set; }
 
         [JsonProperty("OperationType")]
+        [System.Data.Linq.Mapping.Column]
         public CachedOperationType OperationType { get; set; }
 
         [JsonProperty("OperationData")]
+        [System.Data.Linq.Mapping.Column]
         public string OperationData { get; set; }
 
         public CachedOperationEntityItem() { }

@@ -11,15 +11,19 @@ namespace Brarovo.Front.Api.EfstaFr.LocalStorage
     /// A stored payment transaction. Receipt text is kept only in compressed form.
     /// </summary>
     [Table("PaymentTransactions")]
+    [System.Data.Linq.Mapping.Table(Name = "PaymentTransactions")]
     public sealed class PaymentTransactionEntityItem
     {
         [Key]
+        [System.Data.Linq.Mapping.Column(IsPrimaryKey = true, IsDbGenerated = true)]
         public int Id { get; set; }
 
         [JsonProperty("OrderId")]
+        [System.Data.Linq.Mapping.Column]
         public Guid OrderId { get; set; }
 
         [JsonProperty("TransactionInfo")]
+        [System.Data.Linq.Mapping.Column]
         public string TransactionInfo { get; set; }
 
         /// <summary>
@@ -36,6 +40,7 @@ namespace Brarovo.Front.Api.EfstaFr.LocalStorage
             }
         }
 
+        [System.Data.Linq.Mapping.Column]
         public byte[] ReceiptByte { get; set; }
 
         public PaymentTransactionEntityItem() { }

@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using System.Data.Linq;
 using System.Data.SqlServerCe;
 using System.IO;
+using System.Linq;
 
 namespace Brarovo.Front.Api.EfstaFr.LocalStorage.Old
 {
@@ -48,9 +49,8 @@ namespace Brarovo.Front.Api.EfstaFr.LocalStorage.Old
             try
             {
                 var context = new DataContext(connection);
-                // The table is a deferred query, and the finally block closes the connection
-                // before the caller enumerates it.
-                return context.GetTable<OldPaymentTransactionEntityItem>();
+                // The table is read here, so a missing table or unreadable file gives no data.
+                return context.GetTable<OldPaymentTransactionEntityItem>().ToList();
             }
             catch
             {

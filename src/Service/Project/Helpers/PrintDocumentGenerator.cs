@@ -73,7 +73,7 @@ namespace Brarovo.Front.Api.EfstaFr.Service.Project.Helpers
             yield return new XElement(
                 "pair",
                 new XAttribute("left", $"{EfstaFrResources.Table}:"),
-                new XAttribute("right", order.Tables[0].Number));
+                new XAttribute("right", order.Tables.FirstOrDefault()?.Number.ToString() ?? ""));
 
             yield return new XElement(
                 "pair",
@@ -311,7 +311,7 @@ namespace Brarovo.Front.Api.EfstaFr.Service.Project.Helpers
             yield return new XElement(
                 "pair",
                 new XAttribute("left", $"{Resources.EfstaFrResources.Table}:"),
-                new XAttribute("right", order.Tables[0].Number));
+                new XAttribute("right", order.Tables.FirstOrDefault()?.Number.ToString() ?? ""));
 
             yield return new XElement(
                 "pair",
