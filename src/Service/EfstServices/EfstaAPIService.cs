@@ -90,8 +90,7 @@ namespace Brarovo.Front.Api.EfstaFr.Service.EfstServices
         Uri GetEfrCfgUrl(Configuration cfg, bool logFullInfo = true)
         {
             // The probe result decides the config name: when the service reports RN_TT as false,
-            // the default name is used. If the probe's reply cannot be parsed, Call returns
-            // default and dereferencing RN_TT throws.
+            // the default name is used. If the probe's reply cannot be parsed, Call throws.
             var isFirstEfrRequest = !Call<ConfigurationCompletion>(
                 null,
                 GetFullUrl("cfg", "?RN=def"),
@@ -179,9 +178,9 @@ namespace Brarovo.Front.Api.EfstaFr.Service.EfstServices
         }
 
         /// <summary>
-        /// Serialization and parse errors are collected and then dropped, so a reply that is not
-        /// valid JSON yields default(TResponse) rather than an exception; network failures still
-        /// throw from the calls below.
+        /// Serialization errors are dropped, since bodiless calls pass no request; a reply that is
+        /// not valid JSON throws the data exchange error, and network failures throw from the calls
+        /// below.
         /// </summary>
         static TResponse Call<TResponse>(
             object requestDto,
@@ -194,7 +193,10 @@ namespace Brarovo.Front.Api.EfstaFr.Service.EfstServices
             Log.Info($"{nameof(EfstaAPIService)}.{callerName} {httpMethod} {url}");
             // A null request DTO is expected for GET and bodiless calls.
             requestDto.TrySerializeToJson(out var json, out var serializationError);
-            GetResponse(PostRequest(url, json, httpMethod, timeout, logFullInfo), logFullInfo).TryParseJson<TResponse>(out var response, out var responseError);
+            if (!GetResponse(PostRequest(url, json, httpMethod, timeout, logFullInfo), logFullInfo).TryParseJson<TResponse>(out var response, out var responseError))
+            {
+                throw new DeviceException(EfstaFrResources.EfrDataExchangeError);
+            }
             return response;
         }
 

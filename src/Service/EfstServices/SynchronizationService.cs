@@ -156,22 +156,24 @@ namespace Brarovo.Front.Api.EfstaFr.Service.EfstServices
         }
 
 
+        IDisposable _subscription;
+
         public void Start()
         {
             if (!HostTerminal.IsMainTerminal)
             {
-                // The returned subscriptions are not kept, so they live for the process and Stop
-                // has nothing to dispose.
-                SubscribeAsClient();
+                // The returned subscriptions are kept until Stop disposes them.
+                _subscription = SubscribeAsClient();
             }
             else
             {
-                SubscribeAsServer();
+                _subscription = SubscribeAsServer();
             }
         }
 
         public void Stop()
         {
+            _subscription?.Dispose();
         }
     }
 }
