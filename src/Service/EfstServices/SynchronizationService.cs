@@ -19,6 +19,7 @@ namespace Brarovo.Front.Api.EfstaFr.Service.EfstServices
     {
         IConfigService _configService;
         IPluginContextWrapper _pluginContextWrapper;
+        IDisposable _subscription;
 
         const string ServiceName = "EfstaService";
         const string GetEfrAddressMethodName = "GetEfrAddress";
@@ -154,9 +155,6 @@ namespace Brarovo.Front.Api.EfstaFr.Service.EfstServices
                 PluginContext.Log.Warn($"Couldn't get EFR address from the terminal {mainTerminal.Name} ({mainTerminal.Id}): {ex.Message}");
             }
         }
-
-
-        IDisposable _subscription;
 
         public void Start()
         {

@@ -154,10 +154,14 @@ namespace Brarovo.Front.Api.EfstaFr.Service.Project.EfstaFrProtocol
                 // own line with the original price and tax group and the refunded amount and quantity.
                 var originalLine = original.SimpleReceipt.Positions.FirstOrDefault(x => x.Description.Equals(sale.Name))
                     ?? throw new InvalidOperationException($"Refunded sale '{sale.Name}' is not in the original transaction.");
-                var positionLine = new PositionLine { Description = originalLine.Description, Price = originalLine.Price, TaxGroup = originalLine.TaxGroup };
-                positionLine.Amount = sale.Sum.Value.ToMoneyString();
-                positionLine.Quantity = sale.Amount.Value.ToQuantityString();
-                lines.Add(positionLine);
+                lines.Add(new PositionLine
+                {
+                    Description = originalLine.Description,
+                    Amount = sale.Sum.Value.ToMoneyString(),
+                    Quantity = sale.Amount.Value.ToQuantityString(),
+                    Price = originalLine.Price,
+                    TaxGroup = originalLine.TaxGroup,
+                });
             }
 
             // Lines with the same description are merged. Amounts and quantities are summed, while
