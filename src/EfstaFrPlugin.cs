@@ -68,21 +68,21 @@ namespace Brarovo.Front.Api.EfstaFr
             {
                 PluginContext.Operations.AddErrorMessage(
                     EfstaFrResources.PluginFailedToStart + " " + GlobalConst.NamePlugin, GlobalConst.NamePlugin);
-                PluginLog.DebugError(PluginContext.Log, $"Plugin not started", e);
+                PluginLog.DebugError(PluginContext.Log, "Plugin not started", e);
                 PluginContext.Shutdown();
             }
             catch (PaymentSystemRegistrationException e)
             {
                 PluginContext.Operations.AddErrorMessage(
                     EfstaFrResources.PluginFailedToStart + " " + GlobalConst.NamePlugin, GlobalConst.NamePlugin);
-                PluginLog.DebugError(PluginContext.Log, $"Plugin not started", e);
+                PluginLog.DebugError(PluginContext.Log, "Plugin not started", e);
                 PluginContext.Shutdown();
             }
             catch (Exception e)
             {
                 PluginContext.Operations.AddErrorMessage(
                     EfstaFrResources.PluginFailedToStart + " " + GlobalConst.NamePlugin, GlobalConst.NamePlugin);
-                PluginLog.DebugError(PluginContext.Log, $"Plugin not started", e);
+                PluginLog.DebugError(PluginContext.Log, "Plugin not started", e);
                 PluginContext.Shutdown();
             }
         }

@@ -5,7 +5,7 @@ using Brarovo.Front.Api.UI;
 namespace Brarovo.Front.Api.EfstaFr.Interfaces
 {
     /// <summary>
-    /// Затычка IBtnHelpers
+    /// Кнопки печати копии фискального чека закрытого и прошлого заказа
     /// </summary>
     internal interface IBtnHelpers
     {

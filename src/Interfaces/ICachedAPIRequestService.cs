@@ -4,7 +4,7 @@ using Brarovo.Front.Api.EfstaFr.Service.Project.EfstaFrProtocol;
 namespace Brarovo.Front.Api.EfstaFr.Interfaces
 {
     /// <summary>
-    /// Затычка для вызова кэшируемых операций
+    /// Вызовы EFR с кэшированием операций при недоступности сервиса
     /// </summary>
     internal interface ICachedAPIRequestService
     {

@@ -20,7 +20,7 @@ namespace Brarovo.Front.Api.EfstaFr.Interfaces
         /// </summary>
         /// <param name="orderId">ID чека</param>
         /// <param name="transactionInfo">Строка информации о транзакции</param>
-        /// <param name="documentJsn">JSON-представление документа</param>
-        void SaveTransaction(Guid orderId, string transactionInfo, string documentJsn);
+        /// <param name="documentJson">JSON-представление документа</param>
+        void SaveTransaction(Guid orderId, string transactionInfo, string documentJson);
     }
 }

@@ -31,7 +31,7 @@ namespace Brarovo.Front.Api.EfstaFr.Interfaces
         /// </summary>
         /// <param name="args">
         /// transactionInfo - (<see cref="Models.TransactionInfo"/>) сериализованная информация о транзакции фискализации,
-        /// documentJsn  - (<see cref="Data.Print.Document"/>)JSON-представление документа
+        /// documentJson  - (<see cref="Data.Print.Document"/>)JSON-представление документа
         /// orderId - Id закрытого заказа
         /// </param>
         byte[] SavePaymentTransaction((byte[] data, string id, int scheduledDatabase, Guid processId) args);
@@ -41,7 +41,7 @@ namespace Brarovo.Front.Api.EfstaFr.Interfaces
         /// </summary>
         /// <param name="args">
         /// transactionInfo - (<see cref="Models.TransactionInfo"/>) сериализованная информация о транзакции фискализации,
-        /// documentJsn  - (<see cref="Data.Print.Document"/>)JSON-представление документа
+        /// documentJson  - (<see cref="Data.Print.Document"/>)JSON-представление документа
         /// orderId - Id закрытого заказа
         /// </param>
         byte[] SendPaymentTransaction((byte[] data, string id, int scheduledDatabase, Guid processId) args);

@@ -3,7 +3,7 @@ using System;
 namespace Brarovo.Front.Api.EfstaFr.Interfaces
 {
     /// <summary>
-    /// Затычка IOrderHelpers
+    /// Подписка на изменения заказов для регистрации счетов и аудита в EFR
     /// </summary>
     internal interface IOrderHelpers
     {

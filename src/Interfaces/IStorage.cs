@@ -28,7 +28,7 @@ namespace Brarovo.Front.Api.EfstaFr.Interfaces
         bool ContainsCachedOperations();
 
         /// <summary>
-        /// Удаляет элемент из списка операций по специальному индексу <see cref="CachedOperationEntityItem.OperationId"/>
+        /// Удаляет элемент из списка операций по специальному индексу <see cref="CachedOperationEntityItem.Index"/>
         /// </summary>
         /// <param name="index"></param>
         void RemoveCachedOperation(int index);

@@ -35,8 +35,8 @@ namespace Brarovo.Front.Api.EfstaFr.Interfaces
         {
             return new CashRegisterSettings
             {
-                FactoryCode = @"EFSTA [FR]",
-                Description = "EFSTA [FR]",
+                FactoryCode = EfstaFrFactory.CodeName,
+                Description = EfstaFrFactory.CodeName,
                 Settings = new List<DeviceSetting>(typeof(SettingsHelpers)
                     .GetFields(BindingFlags.Static | BindingFlags.NonPublic)
                     .Select(info => (DeviceSetting)info.GetValue(null))),

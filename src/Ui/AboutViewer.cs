@@ -21,7 +21,7 @@ namespace Brarovo.Front.Api.EfstaFr.Ui
         private readonly IEfstaAPIService _efstaAPIService;
         private readonly IConfigService _configService;
 
-        private const string LAST_VERSION_COMPANI_NAME = "Talrodex";
+        private const string LAST_VERSION_COMPANY_NAME = "Talrodex";
 
         public AboutViewer(IConfigService configService, IEfstaAPIService efstaAPIService)
         {
@@ -117,7 +117,7 @@ namespace Brarovo.Front.Api.EfstaFr.Ui
             return new AboutView
             {
                 txtAppVersionLabel = {Text = EfstaFrResources.AppVersion},
-                txtAppVersion = {Text = LAST_VERSION_COMPANI_NAME + " " + _configService.Config.LastAppVersion},
+                txtAppVersion = {Text = LAST_VERSION_COMPANY_NAME + " " + _configService.Config.LastAppVersion},
                 txtPluginVersionLabel = {Text = EfstaFrResources.PluginVersion},
                 txtPluginVersion = {Text = _configService.Config.LastPluginVersion},
                 txtEfrVersionLabel = {Text = EfstaFrResources.EfrVersion},

@@ -22,21 +22,14 @@ namespace Brarovo.Front.Api.EfstaFr.Service.CashRegister
     using Brarovo.Front.Api.EfstaFr.Service.Project;
     using Brarovo.Front.Api.EfstaFr.Service.Project.EfstaFrProtocol;
     using Brarovo.Front.Api.EfstaFr.Service.Project.Helpers;
-    using static EfstaFrCashRegister;
-    using Brarovo.Front.Api.EfstaFr.Extension;
-    using IoC = Microsoft.Extensions.DependencyInjection.ServiceProviderServiceExtensions;
     using Brarovo.Front.Api.UI;
-    using System.Xml.Serialization;
     using System.Xml.Linq;
-    using System.Xml.XPath;
     using Brarovo.Front.Api.EfstaFr.Resources;
     using Newtonsoft.Json;
     using Brarovo.Front.Api.EfstaFr.LocalStorage;
     using Brarovo.Front.Api.Exceptions;
-    using Brarovo.Front.Api.EfstaFr.Service.Project.Helpers;
     using System.Collections.Generic;
     using System.Runtime.CompilerServices;
-    using System.Reactive.Disposables;
 
     public sealed class EfstaFrCashRegister : ICashRegister
     {
@@ -62,7 +55,7 @@ namespace Brarovo.Front.Api.EfstaFr.Service.CashRegister
 
         private readonly ITransactionFactory _transactionFactory;
 
-        private readonly IPrintDocumentGenerator _printDocument;
+        private readonly IPrintDocumentGenerator _printDocumentGenerator;
 
         private readonly IExternalOperation _externalOperation;
 
@@ -216,7 +209,7 @@ namespace Brarovo.Front.Api.EfstaFr.Service.CashRegister
             _printFiscalChequeButton = serviceProvider.GetRequiredService<IPrintFiscalChequeButton>();
             _pluginContextWrapper = serviceProvider.GetRequiredService<IPluginContextWrapper>();
             _transactionFactory = serviceProvider.GetRequiredService<ITransactionFactory>();
-            _printDocument = serviceProvider.GetRequiredService<IPrintDocumentGenerator>();
+            _printDocumentGenerator = serviceProvider.GetRequiredService<IPrintDocumentGenerator>();
             _externalOperation = serviceProvider.GetRequiredService<IExternalOperation>();
             _efstaAPIService = serviceProvider.GetRequiredService<IEfstaAPIService>();
             _settingsHelpers = serviceProvider.GetRequiredService<ISettingsHelpers>();
@@ -382,7 +375,7 @@ namespace Brarovo.Front.Api.EfstaFr.Service.CashRegister
             _efstaAPIService.CheckError(efrRootTransactionCompletion.TraC.Result);
             ExtensionJson.TrySerializeToJson(new TransactionInfo(transaction, efrRootTransactionCompletion), out string transactionInfoJson, out string _);
 
-            document = _printDocument.GenerateReceiptDocument(transaction, efrRootTransactionCompletion, order);
+            document = _printDocumentGenerator.GenerateReceiptDocument(transaction, efrRootTransactionCompletion, order);
             string documentJson = JsonConvert.SerializeObject(document);
 
             // Saving happens only after CheckError passes, so a stored payment always corresponds
@@ -456,7 +449,7 @@ namespace Brarovo.Front.Api.EfstaFr.Service.CashRegister
             // the order be paid again.
             _storage.RemovePaymentTransaction(order.Id);
 
-            document = _printDocument.GenerateReceiptDocument(transaction, efrRootTransactionCompletion, order);
+            document = _printDocumentGenerator.GenerateReceiptDocument(transaction, efrRootTransactionCompletion, order);
 
             return GetCashRegisterData(efrRootTransactionCompletion.TraC.SimpleReceipt.DocumentNumber);
         }
@@ -467,9 +460,7 @@ namespace Brarovo.Front.Api.EfstaFr.Service.CashRegister
 
             // Returns an empty result; callers that report a receipt number set it through the
             // overload below.
-            var result = new CashRegisterResult(null, null, null, "", null, null, null, "", "", "", null);
-
-            return result;
+            return new CashRegisterResult(null, null, null, "", null, null, null, "", "", "", null);
         }
 
         internal CashRegisterResult GetCashRegisterData(string documentNumberStr)
@@ -493,7 +484,7 @@ namespace Brarovo.Front.Api.EfstaFr.Service.CashRegister
 
             // No text, barcode or logo printing is offered by the driver itself; receipts and
             // reports are printed through host printers instead.
-            var result = new CashRegisterDriverParameters
+            return new CashRegisterDriverParameters
             {
                 CanPrintText = false,
                 CanPrintBarcode = false,
@@ -508,8 +499,6 @@ namespace Brarovo.Front.Api.EfstaFr.Service.CashRegister
                 IsBillTaskSupported = false,
                 PrintNonFiscalPrepayCheque = true
             };
-
-            return result;
         }
 
         public CashRegisterStatus GetCashRegisterStatus(GetCashRegisterStatusTask task)
@@ -537,14 +526,12 @@ namespace Brarovo.Front.Api.EfstaFr.Service.CashRegister
                     break;
             }
 
-            var result = new DeviceInfo()
+            return new DeviceInfo()
             {
                 State = state,
                 Comment = comment,
                 Settings = _settingsHelpers.DeviceSettings
             };
-
-            return result;
         }
 
         public CashRegisterResult PrintText(PrintTextTask task, IUser cashier, IViewManager viewManager = null)
@@ -561,7 +548,7 @@ namespace Brarovo.Front.Api.EfstaFr.Service.CashRegister
         {
             LogMethodInfo();
 
-            return new QueryInfoResult(new List<Data.Device.Tasks.SupportedCommand>(), false);
+            return new QueryInfoResult(new List<SupportedCommand>(), false);
         }
 
         public DirectIoResult DirectIo(DirectIoTask task, IUser cashier, IViewManager viewManager = null)
@@ -675,9 +662,9 @@ namespace Brarovo.Front.Api.EfstaFr.Service.CashRegister
         {
             ITerminal terminal = RestaurantHelpers.CurrentTerminal;
 
-            var acd = PluginContext.Operations.TryGetCashRegisterInfoById(deviceId);
+            var cashRegisterInfo = PluginContext.Operations.TryGetCashRegisterInfoById(deviceId);
 
-            string result = Environment.NewLine
+            return Environment.NewLine
                             + "************************************************************"
                             + Environment.NewLine
                             + "CompanyName          " + RestaurantHelpers.GetCompanyName()
@@ -704,9 +691,9 @@ namespace Brarovo.Front.Api.EfstaFr.Service.CashRegister
                              + Environment.NewLine
                             + $"CashRegisterId       {deviceId}"
                              + Environment.NewLine
-                            + "CashRegisterName     " + (acd != null ? acd.Name : null)
+                            + "CashRegisterName     " + cashRegisterInfo?.Name
                              + Environment.NewLine
-                            + $"CashRegisterNumber   {acd?.Number}"
+                            + $"CashRegisterNumber   {cashRegisterInfo?.Number}"
                              + Environment.NewLine
                             + $"TerminalId           {terminal.Id}"
                              + Environment.NewLine
@@ -715,8 +702,6 @@ namespace Brarovo.Front.Api.EfstaFr.Service.CashRegister
                             + "TerminalName         " + terminal.Name
                              + Environment.NewLine
                             + "************************************************************";
-
-            return result;
         }
 
         public void Stop()

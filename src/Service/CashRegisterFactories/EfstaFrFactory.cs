@@ -12,15 +12,15 @@ namespace Brarovo.Front.Api.EfstaFr.Service.CashRegisterFactories
     /// </summary>
     internal sealed class EfstaFrFactory : ICashRegisterFactory
     {
-        private ISettingsHelpers cr;
+        private ISettingsHelpers _settingsHelpers;
         public const string CodeName = "EFSTA [FR]";
         public DeviceSettings DefaultDeviceSettings { get; }
 
         public EfstaFrFactory(IServiceProvider serviceProvider, ISettingsHelpers settingsHelpers)
         {
-            cr = settingsHelpers;
+            _settingsHelpers = settingsHelpers;
             _serviceProvider = serviceProvider;
-            DefaultDeviceSettings = Brarovo.Front.Api.EfstaFr.Interfaces.SettingsHelpers.CreateDefault(); ;
+            DefaultDeviceSettings = SettingsHelpers.CreateDefault();
         }
 
         private readonly IServiceProvider _serviceProvider;
@@ -35,7 +35,7 @@ namespace Brarovo.Front.Api.EfstaFr.Service.CashRegisterFactories
             get { return CodeName; }
         }
 
-        public Devices.ICashRegister Create(Guid deviceId, CashRegisterSettings settings)
+        public ICashRegister Create(Guid deviceId, CashRegisterSettings settings)
         {
             if (settings == null)
             {
@@ -43,8 +43,8 @@ namespace Brarovo.Front.Api.EfstaFr.Service.CashRegisterFactories
             }
             // Id and settings go into the shared helper before the register is built, so the
             // register starts with this device's values already in place.
-            cr.UpdateDeviceId(deviceId);
-            cr.Update(settings);
+            _settingsHelpers.UpdateDeviceId(deviceId);
+            _settingsHelpers.Update(settings);
             return new EfstaFrCashRegister(deviceId, settings, _serviceProvider);
         }
     }

@@ -1,7 +1,6 @@
 using System;
 using Brarovo.Front.Api.Data.Device;
 using Brarovo.Front.Api.Data.Device.Settings;
-using static Brarovo.Front.Api.EfstaFr.Service.EfstServices.Config;
 
 namespace Brarovo.Front.Api.EfstaFr.Service.CashRegisterFactories
 {
@@ -21,12 +20,12 @@ namespace Brarovo.Front.Api.EfstaFr.Service.CashRegisterFactories
         DeviceSettings DeviceSettings { get; }
 
         /// <summary>
-        /// IP-адрес EFI
+        /// IP-адрес EFR
         /// </summary>
         DeviceStringSetting Host { get; }
 
         /// <summary>
-        /// Порт EFI
+        /// Порт EFR
         /// </summary>
         DeviceNumberSetting Port { get; }
 

@@ -3,6 +3,7 @@ using Brarovo.Front.Api.Data.Device.Results;
 using Brarovo.Front.Api.Data.Device.Tasks;
 using Brarovo.Front.Api.Data.Security;
 using Brarovo.Front.Api.Devices;
+using Brarovo.Front.Api.EfstaFr.Service.CashRegister;
 using Brarovo.Front.Api.UI;
 
 namespace Brarovo.Front.Api.EfstaFr.Service.ChequeTaskProcessors
@@ -55,7 +56,7 @@ namespace Brarovo.Front.Api.EfstaFr.Service.ChequeTaskProcessors
         {
             // The stored value is keyed by the current order id and uses the ToString of
             // PastOrderId; calling this again for the same order overwrites the earlier value.
-            PluginContext.Operations.AddOrUpdateCustomData($"LastOrderId_{chequeTask.OrderId}", chequeExtensions.PastOrderId.ToString());
+            PluginContext.Operations.AddOrUpdateCustomData($"{EfstaFrCashRegister.LastOrderIdKey}{chequeTask.OrderId}", chequeExtensions.PastOrderId.ToString());
             // Returning null leaves the cheque action unchanged.
             return null;
         }

@@ -26,9 +26,9 @@ namespace Brarovo.Front.Api.EfstaFr.Service.Project
             _isMainTerminal = pluginContextWrapper.Operation.GetHostTerminalSettings().IsMainTerminal;
         }
 
-        public void SaveTransaction(Guid orderId, string transactionInfo, string documentJsn)
+        public void SaveTransaction(Guid orderId, string transactionInfo, string documentJson)
         {
-            var newItem = new PaymentTransactionEntityItem(orderId, transactionInfo, documentJsn);
+            var newItem = new PaymentTransactionEntityItem(orderId, transactionInfo, documentJson);
             if (_isMainTerminal)
             {
                 _storage.CreatePaymentTransaction(newItem);
