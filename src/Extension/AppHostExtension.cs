@@ -48,9 +48,9 @@ namespace Brarovo.Front.Api.EfstaFr.Extension
                 .GetServices<Interfaces.IHostedService>()
                 .Reverse();
 
-            foreach (var h in hostedServices)
+            foreach (var hostedService in hostedServices)
             {
-                h.Stop();
+                hostedService.Stop();
             }
         }
     }

@@ -14,17 +14,16 @@ namespace Brarovo.Front.Api.EfstaFr.Extension
         /// <summary>
         /// Returns false with a message for blank input, invalid JSON, or a JSON null literal.
         /// </summary>
-        internal static bool TryParseJson<T>(this string obj, out T result, out string error)
+        internal static bool TryParseJson<T>(this string json, out T result, out string error)
         {
             error = string.Empty;
             result = default(T);
-            if (string.IsNullOrWhiteSpace(obj))
+            if (string.IsNullOrWhiteSpace(json))
             {
                 error = "Input string is null or empty";
-                result = default(T);
                 return false;
             }
-            return Func(() => JsonConvert.DeserializeObject<T>(obj, _settings), out result, out error);
+            return TryInvoke(() => JsonConvert.DeserializeObject<T>(json, _settings), out result, out error);
            }
 
         internal static bool TrySerializeToJson<T>(this T obj, out string result, out string error)
@@ -34,11 +33,10 @@ namespace Brarovo.Front.Api.EfstaFr.Extension
             if (obj == null)
             {
                 error = "Input object is null";
-                result = null;
                 return false;
             }
             // Serialization here uses the default settings, not _settings.
-            return Func(() => JsonConvert.SerializeObject(obj), out result, out error);
+            return TryInvoke(() => JsonConvert.SerializeObject(obj), out result, out error);
         }
 
         
@@ -46,7 +44,7 @@ namespace Brarovo.Front.Api.EfstaFr.Extension
         /// Runs the action and reports failure as false plus an error text; a null result counts as
         /// failure, and the exception is logged, never thrown.
         /// </summary>
-        static bool Func<T>(Func<T> action, out T result, out string error)
+        static bool TryInvoke<T>(Func<T> action, out T result, out string error)
         {
             error = string.Empty;
             result = default(T);

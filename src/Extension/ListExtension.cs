@@ -10,10 +10,10 @@ namespace Brarovo.Front.Api.EfstaFr.Extension
         /// Each cheque payment maps to one protocol payment, keeping the list order; the amount is
         /// formatted as a money string.
         /// </summary>
-        internal static List<Payment> GetPaymentsList(this List<Data.Device.Tasks.ChequePayment> p)
+        internal static List<Payment> GetPaymentsList(this List<Data.Device.Tasks.ChequePayment> chequePayments)
         {
             List <Payment> paymentListSend = new List<Payment>();
-            paymentListSend.AddRange(p.Select(cp => new Payment { Description = cp.Name, Amount = cp.Sum.ToMoneyString() }));
+            paymentListSend.AddRange(chequePayments.Select(cp => new Payment { Description = cp.Name, Amount = cp.Sum.ToMoneyString() }));
             return paymentListSend;
         }
     }

@@ -98,10 +98,10 @@ namespace Brarovo.Front.Api.EfstaFr.LocalStorage
         {
             lock (_lock)
             {
-                // A failed serialization is ignored, so the queued row is stored with a null
-                // comment rather than the call failing.
-                operation.TrySerializeToJson(out string comment, out string _);
-                var item = new CachedOperationEntityItem(operationType, comment);
+                // A failed serialization is ignored, so the queued row is stored with null
+                // operation data rather than the call failing.
+                operation.TrySerializeToJson(out string operationData, out string _);
+                var item = new CachedOperationEntityItem(operationType, operationData);
 
                 pluginDbContext.CacheOperation.Add(item);
                 pluginDbContext.SaveChanges();

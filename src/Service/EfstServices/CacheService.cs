@@ -42,7 +42,7 @@ namespace Brarovo.Front.Api.EfstaFr.Service.EfstServices
                     Log.Warn("CacheService. Cached operations list is not empty. Calling CheckConnectionAndResendCache...");
 
                     var task = Task.Run(() => {
-                        this.CheckConnectionAndResendCache();
+                        CheckConnectionAndResendCache();
                     }, cts.Token);
 
                     // Handle exceptions in the Task
@@ -123,7 +123,7 @@ namespace Brarovo.Front.Api.EfstaFr.Service.EfstServices
                 // caching operations.
                 _efstaAPIService.GetEfrState(false);
 
-                global::Brarovo.Front.Api.EfstaFr.Service.Project.EfstaFrProtocol.Audit audit =
+                Audit audit =
                     _transactionFactory.CreateAudit(AuditEvent.ConnectionRestored);
                 try
                 {
@@ -159,7 +159,7 @@ namespace Brarovo.Front.Api.EfstaFr.Service.EfstServices
             {
                 // SyncStarted is sent directly, not cached; if it fails, a new ConnectionLost is
                 // cached behind the existing entries and the whole cycle is retried later.
-                global::Brarovo.Front.Api.EfstaFr.Service.Project.EfstaFrProtocol.Audit audit =
+                Audit audit =
                     _transactionFactory.CreateAudit(AuditEvent.SyncStarted);
                 try
                 {
@@ -187,13 +187,13 @@ namespace Brarovo.Front.Api.EfstaFr.Service.EfstServices
                     {
                         case CachedOperationType.Audit:
                             Log.Info($"{nameof(CacheService)}.{nameof(ResendCache)}. Trying to resend {CachedOperationType.Audit} ({item.Index}).");
-                            item.OperationData.TryParseJson(out global::Brarovo.Front.Api.EfstaFr.Service.Project.EfstaFrProtocol.Audit retAudit, out _);
+                            item.OperationData.TryParseJson(out Audit cachedAudit, out _);
                             // The timestamp is refreshed to the resend time before sending; the
                             // stored JSON itself is not changed.
-                            retAudit.UpdateDataTime();
+                            cachedAudit.UpdateDateTime();
                             try
                             {
-                                RootAuditCompletion rootAuditCompletion = _efstaAPIService.ResendAudit(retAudit);
+                                RootAuditCompletion rootAuditCompletion = _efstaAPIService.ResendAudit(cachedAudit);
                                 _efstaAPIService.CheckError(rootAuditCompletion.AuditC.Result);
                             }
                             catch (Exception ex)
@@ -213,10 +213,10 @@ namespace Brarovo.Front.Api.EfstaFr.Service.EfstServices
 
                         case CachedOperationType.Configuration:
                             Log.Info($"{nameof(CacheService)}.{nameof(ResendCache)}. Trying to resend {CachedOperationType.Configuration} ({item.Index}).");
-                            item.OperationData.TryParseJson(out global::Brarovo.Front.Api.EfstaFr.Service.Project.EfstaFrProtocol.Configuration retConfiguration, out _);
+                            item.OperationData.TryParseJson(out Configuration cachedConfiguration, out _);
                             try
                             {
-                                ConfigurationCompletion configurationCompletion = _efstaAPIService.Reconfigure(retConfiguration);
+                                ConfigurationCompletion configurationCompletion = _efstaAPIService.Reconfigure(cachedConfiguration);
                                 _efstaAPIService.CheckError(configurationCompletion.Result);
                             }
                             catch (Exception ex)
@@ -235,16 +235,16 @@ namespace Brarovo.Front.Api.EfstaFr.Service.EfstServices
                             throw new InvalidEnumArgumentException(nameof(CachedOperationEntityItem.OperationType), (int)item.OperationType, typeof(CachedOperationType));
                     }
 
-                    // This loop re-reads the head each time, so items cached while the loop runs
-                    // are sent in the same pass.
+                    // This loop re-reads the head each time, so it runs until the queue is empty;
+                    // nothing else can cache meanwhile, as syncObj is held.
                     item = _storage.TryGetFirstCachedOperation();
                 } while (item != null);
 
-                global::Brarovo.Front.Api.EfstaFr.Service.Project.EfstaFrProtocol.Audit audit2 =
+                Audit syncEndedAudit =
                     _transactionFactory.CreateAudit(AuditEvent.SyncEnded);
                 try
                 {
-                    RootAuditCompletion rootAuditCompletion = _efstaAPIService.ResendAudit(audit2);
+                    RootAuditCompletion rootAuditCompletion = _efstaAPIService.ResendAudit(syncEndedAudit);
                     _efstaAPIService.CheckError(rootAuditCompletion.AuditC.Result);
                     return; // Successful!!!
                 }
@@ -255,7 +255,7 @@ namespace Brarovo.Front.Api.EfstaFr.Service.EfstServices
                     Log.Info($"{nameof(CacheService)}.{nameof(ResendCache)}. Cache Audit (SyncEnded).");
                     // A failed SyncEnded is cached so it is delivered on the next pass, after that
                     // pass's own SyncStarted.
-                    _storage.CacheOperation(audit2);
+                    _storage.CacheOperation(syncEndedAudit);
                     ScheduleResend(nameof(ResendCache));
                 }
             }

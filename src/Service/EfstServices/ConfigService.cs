@@ -25,7 +25,7 @@ namespace Brarovo.Front.Api.EfstaFr.Service.EfstServices
 
         [XmlElement] public string Host { get; set; } = "localhost";
 
-        [XmlElement] public int Port { get; set; } = 5618;
+        [XmlElement] public int Port { get; set; } = SettingsHelpers.DefaultPortNumber;
 
         [XmlElement]
         public string ImageUrl { get; set; }
@@ -63,7 +63,7 @@ namespace Brarovo.Front.Api.EfstaFr.Service.EfstServices
             if (!File.Exists(ConfigPath))
             {
                 PluginContext.Log.Info($"File “{ConfigPath}” doesn't exist. Creating default...");
-                return Save(Service.EfstServices.Config.CreateDefault());
+                return Save(Config.CreateDefault());
             }
 
             string content;
@@ -74,15 +74,14 @@ namespace Brarovo.Front.Api.EfstaFr.Service.EfstServices
             catch (Exception e)
             {
                 PluginContext.Log.Error($"Couldn't read file “{ConfigPath}”. Creating default...", e);
-                return Save(Service.EfstServices.Config.CreateDefault());
+                return Save(Config.CreateDefault());
             }
 
             PluginContext.Log.Info($"File “{ConfigPath}” to load:{Environment.NewLine}{content}");
 
             try
             {
-                var config = Deserialize(content);
-                return config;
+                return Deserialize(content);
             }
             catch (Exception e)
             {
@@ -97,7 +96,7 @@ namespace Brarovo.Front.Api.EfstaFr.Service.EfstServices
                     e);
                 File.Move(ConfigPath, newBrokenPath);
 
-                return Save(Service.EfstServices.Config.CreateDefault());
+                return Save(Config.CreateDefault());
             }
         }
 
@@ -112,8 +111,8 @@ namespace Brarovo.Front.Api.EfstaFr.Service.EfstServices
             {
                 // If serialisation fails, a default is returned in memory only and nothing is
                 // written to disk.
-                PluginContext.Log.Error($"Couldn't to serialize config. Creating default...", e);
-                return Service.EfstServices.Config.CreateDefault();
+                PluginContext.Log.Error("Couldn't to serialize config. Creating default...", e);
+                return Config.CreateDefault();
             }
 
             PluginContext.Log.Info($"File “{ConfigPath}” to save:{Environment.NewLine}{content}");
@@ -136,8 +135,7 @@ namespace Brarovo.Front.Api.EfstaFr.Service.EfstServices
         {
             using (var reader = new StringReader(xml))
             {
-                var obj = (Config)Serializer.Deserialize(reader);
-                return obj;
+                return (Config)Serializer.Deserialize(reader);
             }
         }
 

@@ -56,11 +56,11 @@ namespace Brarovo.Front.Api.EfstaFr.Service.EfstServices
             return Register<RootTransactionCompletion>(new {Tra = tra});
         }
 
-        public RootTransactionCompletion Reprintcnt(TransactionInfo tra)
+        public RootTransactionCompletion Reprintcnt(TransactionInfo transactionInfo)
         {
             // Reprints are requested by location, terminal and number only; the rest of the
             // transaction info is not sent.
-            return Reprintcnt(tra.TransactionLocation, tra.TransactionTerminal, tra.TransactionNumber);
+            return Reprintcnt(transactionInfo.TransactionLocation, transactionInfo.TransactionTerminal, transactionInfo.TransactionNumber);
         }
 
         public RootAuditCompletion ResendAudit(Audit audit)
@@ -111,8 +111,8 @@ namespace Brarovo.Front.Api.EfstaFr.Service.EfstServices
         RootTransactionCompletion Reprintcnt(string tl, string tt, string tn)
         {
             // The values are inserted as they stand, without URL escaping.
-            string c = $@"?RN=def&TL={tl}&TT={tt}&TN={tn}";
-            var url = GetFullUrl("jou/reprintcnt", c);
+            string query = $@"?RN=def&TL={tl}&TT={tt}&TN={tn}";
+            var url = GetFullUrl("jou/reprintcnt", query);
             // Sent as POST with no body, because Call only writes a body for non-empty JSON.
             ReprintC reprintC = Call<ReprintC>(null, url, "POST");
 
@@ -139,7 +139,7 @@ namespace Brarovo.Front.Api.EfstaFr.Service.EfstServices
         public Configuration GetCurrentConfiguration()
         {
             // Unlike the other calls, this one bypasses Call: it uses no timeout override, and it
-            // throws on bad JSON instead of returning default.
+            // throws Newtonsoft's JsonException on bad JSON rather than the data exchange error.
             var url = GetFullUrl("/cfg");
             var responseString = GetResponse(PostRequest(url, string.Empty, "GET"));
             return JsonConvert.DeserializeObject<Configuration>(responseString);
@@ -192,8 +192,8 @@ namespace Brarovo.Front.Api.EfstaFr.Service.EfstServices
         {
             Log.Info($"{nameof(EfstaAPIService)}.{callerName} {httpMethod} {url}");
             // A null request DTO is expected for GET and bodiless calls.
-            requestDto.TrySerializeToJson(out var json, out var serializationError);
-            if (!GetResponse(PostRequest(url, json, httpMethod, timeout, logFullInfo), logFullInfo).TryParseJson<TResponse>(out var response, out var responseError))
+            requestDto.TrySerializeToJson(out var json, out _);
+            if (!GetResponse(PostRequest(url, json, httpMethod, timeout, logFullInfo), logFullInfo).TryParseJson<TResponse>(out var response, out _))
             {
                 throw new DeviceException(EfstaFrResources.EfrDataExchangeError);
             }

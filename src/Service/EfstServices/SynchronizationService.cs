@@ -91,7 +91,7 @@ namespace Brarovo.Front.Api.EfstaFr.Service.EfstServices
             try
             {
                 PluginContext.Operations.CallExternalOperation<(string Host, int Port), Unit>(
-                    21041818,
+                    EfstaFrPlugin.ModuleId,
                     ServiceName,
                     SetEfrAddressMethodName,
                     efrAddress,
@@ -121,10 +121,10 @@ namespace Brarovo.Front.Api.EfstaFr.Service.EfstServices
                 PluginContext.Operations.RegisterExternalOperation<(string Host, int Port), Unit>(
                     ServiceName,
                     SetEfrAddressMethodName,
-                    x =>
+                    call =>
                     {
-                        // x.Item1 holds the tuple sent by the main terminal.
-                        _configService.UpdateEfrAddress(x.Item1.Item1, x.Item1.Item2, "main terminal (set)");
+                        // call.Item1 holds the tuple sent by the main terminal.
+                        _configService.UpdateEfrAddress(call.Item1.Host, call.Item1.Port, "main terminal (set)");
                         return Unit.Default;
                     }));
 
@@ -141,7 +141,7 @@ namespace Brarovo.Front.Api.EfstaFr.Service.EfstServices
             try
             {
                 var (host, port) = PluginContext.Operations.CallExternalOperation<Unit, (string Host, int Port)>(
-                    21041818,
+                    EfstaFrPlugin.ModuleId,
                     ServiceName,
                     GetEfrAddressMethodName,
                     Unit.Default,

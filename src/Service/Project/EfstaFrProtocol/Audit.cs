@@ -24,7 +24,7 @@ namespace Brarovo.Front.Api.EfstaFr.Service.Project.EfstaFrProtocol
         /// Stamps the current local time, so call it right before sending rather than when the
         /// record is built.
         /// </summary>
-        public void UpdateDataTime()
+        public void UpdateDateTime()
         {
             DateTime = System.DateTime.Now.ToSortableString();
         }

@@ -115,24 +115,24 @@ namespace Brarovo.Front.Api.EfstaFr.Service.Project.Infrastructure
             _subscriptions.Add(_pluginContext.Operation.AddButtonToPluginsMenu(EfstaFrResources.CertificationDetails,
                 x => aboutViewer.Show(x.Item1)));
             _subscriptions.Add(printFiscalChequeButton.RegisterButton());
-            // Scan keeps the last two users seen. On each change the old "prev" becomes "me" and
-            // the new user becomes "prev", so "me" is the user being left and "prev" the user just
-            // logged on. Example: A then B gives (A, B), so A is logged out and B logged on. The
-            // first change gives (null, A), so only a logon is recorded.
+            // Scan keeps the last two users seen. On each change the old "current" becomes
+            // "previous" and the new user becomes "current", so "previous" is the user being left
+            // and "current" the user just logged on. Example: A then B gives (A, B), so A is logged
+            // out and B logged on. The first change gives (null, A), so only a logon is recorded.
             _subscriptions.Add(PluginContext.Notifications.CurrentUserChanged.Scan(
-                (me: (IUser)null, prev: (IUser)null),  // starting value
-                (x, currentUser) => (x.prev, currentUser)).Subscribe(x =>
+                (previous: (IUser)null, current: (IUser)null),  // starting value
+                (users, currentUser) => (users.current, currentUser)).Subscribe(users =>
                 {
-                    if (x.me != null)
+                    if (users.previous != null)
                     {
-                        cachedAPIRequestService.RegisterAudit(AuditEvent.UserLogout, x.me,
-                            x.me.Name);
+                        cachedAPIRequestService.RegisterAudit(AuditEvent.UserLogout, users.previous,
+                            users.previous.Name);
                     }
 
-                    if (x.prev != null)
+                    if (users.current != null)
                     {
-                        cachedAPIRequestService.RegisterAudit(AuditEvent.UserLogon, x.prev,
-                            x.prev.Name);
+                        cachedAPIRequestService.RegisterAudit(AuditEvent.UserLogon, users.current,
+                            users.current.Name);
                     }
                 }));
             // Restaurant and terminal changes are merged so either one reconfigures the API
@@ -166,7 +166,7 @@ namespace Brarovo.Front.Api.EfstaFr.Service.Project.Infrastructure
             }
 
             // Culture changes after start are applied to the default and current thread cultures.
-            _subscriptions.Add(_pluginContext.Notification.CurrentCultureChanged.Subscribe(xc => InitLocalization(xc.Item1, xc.Item2)));
+            _subscriptions.Add(_pluginContext.Notification.CurrentCultureChanged.Subscribe(cultures => InitLocalization(cultures.Item1, cultures.Item2)));
         }
 
         /// <summary>
@@ -179,13 +179,13 @@ namespace Brarovo.Front.Api.EfstaFr.Service.Project.Infrastructure
             var transactions = storage.TryGetDataFromOldDb();
             if (transactions == null || transactions.Count() == 0) return;
 
-            foreach (var trunsaction in transactions)
+            foreach (var transaction in transactions)
             {
-                var item = new PaymentTransactionEntityItem(trunsaction.OrderId, trunsaction.TransactionInfo, trunsaction.Receipt);
+                var item = new PaymentTransactionEntityItem(transaction.OrderId, transaction.TransactionInfo, transaction.Receipt);
                 externalOperation.SendPaymentTransaction(item);
             }
-            // Runs only after every send in the loop returns. If a send throws, the store is not
-            // cleared.
+            // Runs only after every send in the loop returns. Sends log their failures and do not
+            // throw, so the store is cleared even when a record did not reach the main terminal.
             storage.RemoveData();
         }
 
