@@ -44,11 +44,9 @@ namespace Brarovo.Front.Api.EfstaFr.Service.Project.EfstaFrProtocol
         public string DateTime { get; }
 
         //Code,Title,Description
+        // Descriptions with {0}, {1} or {2} are format templates; callers must supply that many
+        // arguments through String.Format.
         public static AuditEvent PluginStarted => new AuditEvent(80, "Starting up the terminal, connecting, logging in", "EFSTA Plugin Started");
-        /// <summary>
-        /// Descriptions with {0}, {1} or {2} are format templates; callers must supply that many
-        /// arguments through String.Format.
-        /// </summary>
         public static AuditEvent PluginStopped => new AuditEvent(40, "Stopping the terminal, disconnecting, logging off", "EFSTA Plugin Stopped");
 
         public static AuditEvent CashRegisterStarted => new AuditEvent(80, "Starting up the terminal, connecting, logging in", "EFSTA Fiscal Register Started");

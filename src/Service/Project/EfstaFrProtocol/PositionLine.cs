@@ -52,14 +52,14 @@ namespace Brarovo.Front.Api.EfstaFr.Service.Project.EfstaFrProtocol
         /// Cost becomes the line amount and product.Name the description; a null quantity or price
         /// leaves that field out of the JSON.
         /// </summary>
-        protected PositionLine(IProduct product, decimal cost, decimal? amount, decimal? price, decimal? taxPercent, int lineIndex = 0)
+        protected PositionLine(IProduct product, decimal cost, decimal? quantity, decimal? price, decimal? taxPercent, int lineIndex = 0)
         {
             Type = PositionType.Pos;
             // lineIndex defaults to 0, so lines built without it all get position "0".
             PositionNumber = lineIndex.ToString();
             Description = product.Name;
             Amount = cost.ToMoneyString();
-            Quantity = amount?.ToQuantityString();
+            Quantity = quantity?.ToQuantityString();
             Price = price?.ToMoneyString();
             TaxGroup = GetTaxGroup(taxPercent);
         }

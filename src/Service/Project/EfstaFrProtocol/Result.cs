@@ -9,7 +9,7 @@ namespace Brarovo.Front.Api.EfstaFr.Service.Project.EfstaFrProtocol
     public sealed class Result
     {
         /// <summary>
-        /// Error code
+        /// Result code
         /// </summary>
         [JsonProperty("RC")]
         public ResultCode ResultCode { get; set; }

@@ -11,7 +11,7 @@ namespace Brarovo.Front.Api.EfstaFr.Service.Project.EfstaFrProtocol
         public string TypeName { get; set; } = nameof(Tax);
 
         /// <summary>
-        /// Taxe Group: Symbolic value used to identify VAT & duty rate packages
+        /// Tax Group: Symbolic value used to identify VAT & duty rate packages
         /// </summary>
         [JsonProperty("TaxG", DefaultValueHandling = DefaultValueHandling.Ignore)]
         public string TaxGroup { get; set; }

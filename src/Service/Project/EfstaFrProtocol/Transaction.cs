@@ -8,7 +8,7 @@ namespace Brarovo.Front.Api.EfstaFr.Service.Project.EfstaFrProtocol
     internal sealed class Transaction
     {
         /// <summary>
-        /// Simplified TRansaction Data block
+        /// Simplified Receipt Data block
         /// </summary>
         [JsonProperty("ESR")]
         public SimpleReceipt SimpleReceipt { get; set; }
@@ -61,7 +61,7 @@ namespace Brarovo.Front.Api.EfstaFr.Service.Project.EfstaFrProtocol
         public string RefTransactionTerminal { get; set; }
 
         /// <summary>
-        /// Reference Transaction Numbe
+        /// Reference Transaction Number
         /// </summary>
         [JsonProperty("RTN", DefaultValueHandling = DefaultValueHandling.Ignore)]
         public string RefTransactionNumber { get; set; }

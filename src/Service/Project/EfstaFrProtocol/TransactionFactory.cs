@@ -17,7 +17,6 @@ namespace Brarovo.Front.Api.EfstaFr.Service.Project.EfstaFrProtocol
     internal class TransactionFactory : ITransactionFactory
     {
         private const string ADD_TO_ALL_POSITIONS = "*";
-        private readonly IStorage _storage;
         private readonly IConfigService _configService;
 
         public TransactionFactory(IStorage storage, IConfigService configService)
@@ -105,9 +104,8 @@ namespace Brarovo.Front.Api.EfstaFr.Service.Project.EfstaFrProtocol
         {
             var positionLines = GetPositionLines(order);
 
-            var payments = new List<Brarovo.Front.Api.Data.Payments.IPaymentItem>();
-            payments.AddRange(order.Payments);
-            var paymentItems = payments;
+            var paymentItems = new List<Brarovo.Front.Api.Data.Payments.IPaymentItem>();
+            paymentItems.AddRange(order.Payments);
             // Change is what was paid beyond the order total. For example, with 50.00 paid on a
             // 42.30 order, change is 7.70.
             var changeSum = paymentItems.Sum(p => p.Sum) - order.ResultSum;
@@ -166,18 +164,15 @@ namespace Brarovo.Front.Api.EfstaFr.Service.Project.EfstaFrProtocol
 
             // Lines with the same description are merged. Amounts and quantities are summed, while
             // price and tax group come from the first line in each group.
-            var positionLines = lines.GroupBy(p => p.Description);
+            var linesByDescription = lines.GroupBy(line => line.Description);
 
-            original.SimpleReceipt.Positions = new List<PositionLine>(positionLines.Select(p =>
+            original.SimpleReceipt.Positions = new List<PositionLine>(linesByDescription.Select(group => new PositionLine()
             {
-                return new PositionLine()
-                {
-                    Description = p.Key,
-                    Amount = p.Sum(f => f.Amount.FromMoneyStringToDecimal()).ToMoneyString(),
-                    Quantity = p.Sum(f => f.Quantity.FromQuantityStringToDecimal()).ToQuantityString(),
-                    Price = p.First().Price,
-                    TaxGroup = p.First().TaxGroup,
-                };
+                Description = group.Key,
+                Amount = group.Sum(line => line.Amount.FromMoneyStringToDecimal()).ToMoneyString(),
+                Quantity = group.Sum(line => line.Quantity.FromQuantityStringToDecimal()).ToQuantityString(),
+                Price = group.First().Price,
+                TaxGroup = group.First().TaxGroup,
             }));
             // Tax totals belong to the original receipt. They are cleared because the lines have
             // just changed.
@@ -273,12 +268,12 @@ namespace Brarovo.Front.Api.EfstaFr.Service.Project.EfstaFrProtocol
         /// and Percent -10.00. A negative discount sum becomes an increase with a positive amount.
         /// orderEntryCost must be nonzero.
         /// </summary>
-        private PositionLine CreateDiscountLine(string lineIndex, decimal discountSum, decimal orderEntryCost)
+        private PositionLine CreateDiscountLine(string positionNumber, decimal discountSum, decimal orderEntryCost)
         {
             return new PositionLine
             {
                 Type = PositionType.Mod,
-                PositionNumber = lineIndex,
+                PositionNumber = positionNumber,
                 Description = discountSum > 0 ? EfstaFrResources.Discount : EfstaFrResources.Increase,
                 Amount = (-discountSum).ToMoneyString(),
                 Percent = (-discountSum / orderEntryCost * 100).ToMoneyString(),

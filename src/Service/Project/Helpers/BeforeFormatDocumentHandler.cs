@@ -13,45 +13,42 @@ namespace Brarovo.Front.Api.EfstaFr.Service.Project.Helpers
     internal static class BeforeFormatDocumentHandler
     {
         #region Constants
-        private const string TegOpenDrawer = "pulse";
-        private const string TegNoPrintDocument = "noprint";
+        private const string TagOpenDrawer = "pulse";
+        private const string TagNoPrintDocument = "noprint";
 
         #endregion
-        internal static Document Register((Guid arg1, Document arg2) tuple)
+        internal static Document Register((Guid printerId, Document document) tuple)
         {
             PluginLog.StartMethod(PluginContext.Log);
-            // Despite its name, NeedToPrint returns true when the document carries a "noprint"
-            // section, which is the case that suppresses printing.
-            if (NeedToPrint(tuple))
+            if (HasNoPrintSection(tuple))
             {
                 if (!IsCommandOpenDrawer(tuple))
                 {
-                    PluginLog.DebugWarn(PluginContext.Log, "This document was not printed", tuple.arg2);
-                    tuple.arg2 = new Document
+                    PluginLog.DebugWarn(PluginContext.Log, "This document was not printed", tuple.document);
+                    tuple.document = new Document
                     {
-                        Markup = new XElement(TegNoPrintDocument)
+                        Markup = new XElement(TagNoPrintDocument)
                     };
                 }
             }
             PluginLog.FinishMethod(PluginContext.Log);
-            return tuple.arg2;
+            return tuple.document;
         }
 
-        private static bool IsCommandOpenDrawer((Guid arg1, Document arg2) tuple)
+        private static bool IsCommandOpenDrawer((Guid printerId, Document document) tuple)
         {
             // Compares the root element name exactly, so "pulse" is case-sensitive here.
-            return tuple.arg2.Markup.Name == TegOpenDrawer;
+            return tuple.document.Markup.Name == TagOpenDrawer;
         }
 
         /// <summary>
-        /// N1: Check document on "NoPrint"
-        /// This method used only printing documents
+        /// Checks whether the document has a direct "section" child named "noprint".
         /// </summary>
-        private static bool NeedToPrint((Guid arg1, Document arg2) arg)
+        private static bool HasNoPrintSection((Guid printerId, Document document) tuple)
         {
             // Only direct child "section" elements of the root are checked, and the name attribute
             // is compared ignoring case. A section without a name attribute does not match.
-            return arg.arg2.Markup.Elements("section").Any(x => string.Equals(x.Attribute("name")?.Value.ToLower(), TegNoPrintDocument, StringComparison.OrdinalIgnoreCase));
+            return tuple.document.Markup.Elements("section").Any(x => string.Equals(x.Attribute("name")?.Value.ToLower(), TagNoPrintDocument, StringComparison.OrdinalIgnoreCase));
         }
     }
 }

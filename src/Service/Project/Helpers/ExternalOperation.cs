@@ -30,13 +30,13 @@ namespace Brarovo.Front.Api.EfstaFr.Service.Project.Helpers
         /// constructor throws. Returns null when no transaction is stored.
         /// </summary>
         public byte[] SendPaymentTransaction((byte[]? data, string id, int scheduledDatabase, Guid processId) args) {
-            var guid = new Guid(args.data!);
+            var orderId = new Guid(args.data!);
 
-            var trans = _storage.TryGetPaymentTransaction(guid);
+            var transaction = _storage.TryGetPaymentTransaction(orderId);
 
-            if (trans != null)
+            if (transaction != null)
             {
-                return Encoding.UTF8.GetBytes(JsonConvert.SerializeObject(trans));
+                return Encoding.UTF8.GetBytes(JsonConvert.SerializeObject(transaction));
             }
 
             return null!;
@@ -117,7 +117,7 @@ namespace Brarovo.Front.Api.EfstaFr.Service.Project.Helpers
             var main = PluginContext.Operations.GetHostTerminalsGroup().MainTerminal;
 
             var result = PluginContext.Operations.CallExternalOperation(
-                21041818,
+                EfstaFrPlugin.ModuleId,
                 operation,
                 operation,
                 data,

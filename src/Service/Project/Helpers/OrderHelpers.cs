@@ -27,7 +27,7 @@ namespace Brarovo.Front.Api.EfstaFr.Service.Project.Helpers
         private readonly ITransactionFactory _transactionFactory;
         private readonly IEfstaAPIService _efstaAPIService;
         private readonly IPrintDocument _print;
-        private readonly IPrintDocumentGenerator _printDocument;
+        private readonly IPrintDocumentGenerator _printDocumentGenerator;
 
         /// <summary>
         /// External-data key under which the serialized original bill transaction is stored on the
@@ -36,7 +36,7 @@ namespace Brarovo.Front.Api.EfstaFr.Service.Project.Helpers
         private const string BillKey = "EfstaFrBill";
 
         public OrderHelpers(
-            IPrintDocumentGenerator printDocument,
+            IPrintDocumentGenerator printDocumentGenerator,
             IPrintDocument print,
             ITransactionFactory transactionFactory,
             IEfstaAPIService efstaAPIService,
@@ -45,7 +45,7 @@ namespace Brarovo.Front.Api.EfstaFr.Service.Project.Helpers
             _transactionFactory = transactionFactory;
             _efstaAPIService = efstaAPIService;
             _print = print;
-            _printDocument = printDocument;
+            _printDocumentGenerator = printDocumentGenerator;
         }
 
         private void LogMethodInfo([CallerMemberName] string methodName = null!) {
@@ -59,7 +59,7 @@ namespace Brarovo.Front.Api.EfstaFr.Service.Project.Helpers
         /// </summary>
         public IDisposable SubscribeOnOrderChanges() {
             // Disposing the returned object unsubscribes every handler at once.
-            var compositeDisposable = new CompositeDisposable
+            return new CompositeDisposable
             {
                 PluginContext.Notifications.BeforeOrderBill.Subscribe(BeforeOrderBill),
                 PluginContext.Notifications.OrderBillCancelled.Subscribe(OrderBillCancelled),
@@ -69,7 +69,6 @@ namespace Brarovo.Front.Api.EfstaFr.Service.Project.Helpers
                 PluginContext.Notifications.BeforeDeletePrintedItems.Subscribe(BeforeDeletePrintedItem),
                 PluginContext.Notifications.BeforeDeleteNonPrintedItems.Subscribe(BeforeDeleteNonPrintedItem)
             };
-            return compositeDisposable;
         }
 
         #endregion
@@ -96,9 +95,9 @@ namespace Brarovo.Front.Api.EfstaFr.Service.Project.Helpers
                         $"Wrong order #{x.Item1.Number} ({x.Item1.Id}) status {x.Item1.Status}. " +
                         $"{nameof(PluginContext.Notifications.BeforeOrderBill)} notification supported only " +
                         $"for orders in status {OrderStatus.OPENED} or {OrderStatus.BILLED_UNCLOSED}.");
-                    throw new OperationCanceledException(string.Format(
+                    throw new OperationCanceledException(
                         EfstaFrResources.UnexpectedErrorOccurred + Environment.NewLine +
-                        string.Format(EfstaFrResources.DuplicateBillCanceled, x.Item1.Number)));
+                        string.Format(EfstaFrResources.DuplicateBillCanceled, x.Item1.Number));
                 }
             }
         }
@@ -149,7 +148,7 @@ namespace Brarovo.Front.Api.EfstaFr.Service.Project.Helpers
             IPrinterQueueRef prnRef = PluginContext.Operations.TryGetBillPrinter(x.Item1.GetFirstSectionOrDefault(), true);
 
             if (prnRef != null) {
-                _print.Print(prnRef, _printDocument.GenerateBillDocument(trans, transC, x.Item1), x.Item2);
+                _print.Print(prnRef, _printDocumentGenerator.GenerateBillDocument(trans, transC, x.Item1), x.Item2);
             }
         }
 
@@ -219,7 +218,7 @@ namespace Brarovo.Front.Api.EfstaFr.Service.Project.Helpers
             IPrinterQueueRef prnRef = PluginContext.Operations.TryGetBillPrinter(x.Item1.GetFirstSectionOrDefault(), true);
 
             if (prnRef != null) {
-                _print.Print(prnRef, _printDocument.GenerateBillDocument(guestBill, transC, x.Item1), x.Item2);
+                _print.Print(prnRef, _printDocumentGenerator.GenerateBillDocument(guestBill, transC, x.Item1), x.Item2);
             }
         }
 

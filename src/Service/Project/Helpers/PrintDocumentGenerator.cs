@@ -82,7 +82,7 @@ namespace Brarovo.Front.Api.EfstaFr.Service.Project.Helpers
 
             yield return new XElement(
                 "pair",
-                new XAttribute("left", $"Opérateur:"),
+                new XAttribute("left", "Opérateur:"),
                 new XAttribute("right", tra.SimpleReceipt.OperatorName ?? string.Empty));
 
             yield return new XElement("line");
@@ -200,7 +200,7 @@ namespace Brarovo.Front.Api.EfstaFr.Service.Project.Helpers
             yield return new XElement("ct", string.Format(EfstaFrResources.TotalWithoutTax, RestaurantHelpers.GetCurrencySymbol()));
             // Net total is recomputed by parsing each tax line's excluding-tax amount and summing,
             // e.g. 10.00 + 4.50 gives "14.50", rather than taken from a single field.
-            yield return new XElement("ct", trac.TraC.SimpleReceipt.TaxArray.Sum(t => t.ExcludingTaxAmount.FromMoneyStringToDecimal()).ToMoneyString() ?? "");
+            yield return new XElement("ct", trac.TraC.SimpleReceipt.TaxArray.Sum(t => t.ExcludingTaxAmount.FromMoneyStringToDecimal()).ToMoneyString());
 
             //Получаем скидку (в позициях)
             decimal discountSum = tra.SimpleReceipt.Positions.Where(p => p.Type == PositionType.Mod).Sum(p => p.Amount.FromMoneyStringToDecimal());
@@ -310,7 +310,7 @@ namespace Brarovo.Front.Api.EfstaFr.Service.Project.Helpers
 
             yield return new XElement(
                 "pair",
-                new XAttribute("left", $"{Resources.EfstaFrResources.Table}:"),
+                new XAttribute("left", $"{EfstaFrResources.Table}:"),
                 new XAttribute("right", order.Tables.FirstOrDefault()?.Number.ToString() ?? ""));
 
             yield return new XElement(
@@ -320,7 +320,7 @@ namespace Brarovo.Front.Api.EfstaFr.Service.Project.Helpers
 
             yield return new XElement(
                 "pair",
-                new XAttribute("left", $"Opérateur:"),
+                new XAttribute("left", "Opérateur:"),
                 new XAttribute("right", tra.SimpleReceipt.OperatorName ?? string.Empty));
 
             yield return new XElement("line");
@@ -376,7 +376,7 @@ namespace Brarovo.Front.Api.EfstaFr.Service.Project.Helpers
         #region Common
 
         /// <summary>
-        /// Gets footer items like order number and cash register serial number, that are same for bills and receipts.
+        /// Gets footer items that are the same for bills and receipts: date and time, fiscal tags, version, SIRET, NAF and VAT ids, line and copy counts.
         /// </summary>
         /// <param name="tra">Transaction.</param>
         /// <param name="trac">Transaction completion.</param>
@@ -385,7 +385,7 @@ namespace Brarovo.Front.Api.EfstaFr.Service.Project.Helpers
         {
             yield return new XElement(
                 "pair",
-                new XAttribute("left", $"Date/heure:"),
+                new XAttribute("left", "Date/heure:"),
                 new XAttribute("right", DateTime.ParseExact(tra.SimpleReceipt.DateTime, "s", CultureInfo.InvariantCulture).ToCustomString()));
 
             // Fiscal tags are printed in the order the completion supplies them, with their own
@@ -400,19 +400,19 @@ namespace Brarovo.Front.Api.EfstaFr.Service.Project.Helpers
             }
             yield return new XElement(
                 "pair",
-                new XAttribute("left", $"Version:"),
+                new XAttribute("left", "Version:"),
                 new XAttribute("right", _configService.Config.LastAppVersion));
             yield return new XElement(
                 "pair",
-                new XAttribute("left", $"Numéro SIRET:"),
+                new XAttribute("left", "Numéro SIRET:"),
                 new XAttribute("right", _settingsHelpers.SIRET.Value));
             yield return new XElement(
                 "pair",
-                new XAttribute("left", $"Code NAF:"),
+                new XAttribute("left", "Code NAF:"),
                 new XAttribute("right", RestaurantHelpers.CurrentRestaurant.AccountingReasonCode));
             yield return new XElement(
                 "pair",
-                new XAttribute("left", $"TVA Intra:"),
+                new XAttribute("left", "TVA Intra:"),
                 new XAttribute("right", RestaurantHelpers.CurrentRestaurant.TaxId));
 
             yield return new XElement(
@@ -423,14 +423,14 @@ namespace Brarovo.Front.Api.EfstaFr.Service.Project.Helpers
                 trac.TraC.FiscalData.FiscalTag.SingleOrDefault(tag => tag.Name == "ReprintCnt")?.Value,
                 NumberStyles.Integer,
                 CultureInfo.InvariantCulture,
-                out var intValue);
+                out var reprintCount);
             // Printed copy number is reprint count plus one: no ReprintCnt tag, or a value that
-            // does not parse, leaves intValue at 0 and prints 1; ReprintCnt "2" prints 3.
+            // does not parse, leaves reprintCount at 0 and prints 1; ReprintCnt "2" prints 3.
             // SingleOrDefault throws if the completion carries more than one ReprintCnt tag.
             yield return new XElement(
                     "pair",
                     new XAttribute("left", EfstaFrResources.CopiesCount),
-                    new XAttribute("right", intValue + 1));
+                    new XAttribute("right", reprintCount + 1));
         }
 
         #endregion

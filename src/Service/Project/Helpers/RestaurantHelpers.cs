@@ -65,8 +65,8 @@ namespace Brarovo.Front.Api.EfstaFr.Service.Project.Helpers
         public static string TransactionLocation
         {
             // Removes every separator character from the department code; for example, with a
-            // space as a separator, "75 001" becomes "75001". Separators is never assigned in the
-            // shown code.
+            // space as a separator, "75 001" becomes "75001". Separators is never assigned, so Split
+            // breaks on white-space characters.
             get { return String.Join(String.Empty, CurrentRestaurant.DepartmentCode.Split(Separators, StringSplitOptions.RemoveEmptyEntries)); }
         }
 

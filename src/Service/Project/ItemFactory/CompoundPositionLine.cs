@@ -34,11 +34,11 @@ namespace Brarovo.Front.Api.EfstaFr.Service.Project.ItemFactory
             // common modifiers, then the primary component and its modifiers, then the secondary
             // component and its modifiers. The method is lazy, so each enumeration rebuilds the
             // lines.
-            var primaryCompoundItem = compoundItem.PrimaryComponent;
-            var secondaryCompoundItem = compoundItem.SecondaryComponent;
+            var primaryComponent = compoundItem.PrimaryComponent;
+            var secondaryComponent = compoundItem.SecondaryComponent;
             // The header line carries only a type and the template name, so it adds no quantity or
             // cost.
-            if (secondaryCompoundItem != null)
+            if (secondaryComponent != null)
             {
                 // Двойное составное блюдо UniMag.
                 // Передаём как название позиции название блюда.
@@ -52,29 +52,26 @@ namespace Brarovo.Front.Api.EfstaFr.Service.Project.ItemFactory
             // Common modifiers keep their own amount and are not halved with the components.
             if (compoundItem.CommonModifiers.Count > 0)
             {
-                var commonModifiersLines = ModifierPositionLine.FromOrderRootItem(compoundItem.CommonModifiers);
-                foreach (var orderLine in commonModifiersLines)
+                foreach (var orderLine in ModifierPositionLine.FromOrderRootItem(compoundItem.CommonModifiers))
                 {
                     yield return orderLine;
                 }
             }
 
             // Amount 2 of a double item gives each component 1; a single item keeps the full 2.
-            var componentAmount = (secondaryCompoundItem != null)
-                ? compoundItem.Amount * (decimal)0.5
+            var componentAmount = (secondaryComponent != null)
+                ? compoundItem.Amount * 0.5m
                 : compoundItem.Amount;
-            yield return new CompoundPositionLine(primaryCompoundItem, componentAmount);
-            var primaryModifiersLines = ModifierPositionLine.FromOrderRootItem(primaryCompoundItem.Modifiers);
-            foreach (var orderLine in primaryModifiersLines)
+            yield return new CompoundPositionLine(primaryComponent, componentAmount);
+            foreach (var orderLine in ModifierPositionLine.FromOrderRootItem(primaryComponent.Modifiers))
             {
                 yield return orderLine;
             }
 
-            if (secondaryCompoundItem != null)
+            if (secondaryComponent != null)
             {
-                yield return new CompoundPositionLine(secondaryCompoundItem, componentAmount);
-                var secondaryModifiersLines = ModifierPositionLine.FromOrderRootItem(secondaryCompoundItem.Modifiers);
-                foreach (var orderLine in secondaryModifiersLines)
+                yield return new CompoundPositionLine(secondaryComponent, componentAmount);
+                foreach (var orderLine in ModifierPositionLine.FromOrderRootItem(secondaryComponent.Modifiers))
                 {
                     yield return orderLine;
                 }
