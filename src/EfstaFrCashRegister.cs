@@ -28,7 +28,7 @@ namespace Brarovo.Front.Api.EfstaFr
 {
     /// <summary>
     /// Fiscal cash-register driver that forwards sales, refunds and shift open/close to the
-    /// external fiscal service. Every fiscal operation requires state Run, which only Start sets.
+    /// external fiscal service. Every fiscal operation requires state Running, which only Start sets.
     /// </summary>
     [UsedImplicitly]
     public sealed class EfstaFrCashRegister : ICashRegister
@@ -39,7 +39,7 @@ namespace Brarovo.Front.Api.EfstaFr
         public const string PluginPin = "<plugin-pin>";
         /// <summary>
         /// Prefix of the custom-data key that maps a cheque task's order id to the past order id.
-        /// BeforeDoCheckAction in EfstaFrChequeTaskProcessor writes it, and DoCheque reads it; both
+        /// BeforeDoChequeAction in EfstaFrChequeTaskProcessor writes it, and DoCheque reads it; both
         /// sides must build the key the same way.
         /// </summary>
         public const string LastOrderIdKey = "LastOrderId_";
@@ -59,7 +59,7 @@ namespace Brarovo.Front.Api.EfstaFr
         /// <summary>
         /// One day. A cafe session older than this blocks new cheques in CheckDayShiftTimeout.
         /// </summary>
-        private static readonly TimeSpan MaxCafeSessionDuration = new TimeSpan(1, 0, 0, 0, 0);
+        private static readonly TimeSpan MaxCafeSessionDuration = TimeSpan.FromDays(1);
 
 
         private static void LogMethodInfo([CallerMemberName] string methodName = null)
@@ -78,7 +78,7 @@ namespace Brarovo.Front.Api.EfstaFr
                 throw new ArgumentNullException(nameof(settings));
             }
 
-            this.DeviceId = deviceId;
+            DeviceId = deviceId;
             ConfigService.UpdateEfrAddress(settings.GetHost(), settings.GetPort(), "cash register settings");
 
             this.settings = settings;
@@ -90,12 +90,12 @@ namespace Brarovo.Front.Api.EfstaFr
             LogMethodInfo();
 
             string comment = "";
-            switch (this.state)
+            switch (state)
             {
                 case State.Starting:
                     comment = EfstaFrResources.StatusStarting;
                     break;
-                case State.Run:
+                case State.Running:
                     comment = EfstaFrResources.StatusRunning;
                     break;
                 case State.Stopped:
@@ -104,9 +104,9 @@ namespace Brarovo.Front.Api.EfstaFr
             }
 
             var info = new DeviceInfo();
-            info.State = this.state;
+            info.State = state;
             info.Comment = comment;
-            info.Settings = this.settings;
+            info.Settings = settings;
 
             return info;
         }
@@ -114,32 +114,32 @@ namespace Brarovo.Front.Api.EfstaFr
         /// <summary>
         /// State is Starting while the checks run. If logging the POS info or unsubscribing throws,
         /// Stop resets the state to Stopped and the exception is rethrown, so a failed start never
-        /// leaves the device in Run.
+        /// leaves the device in Running.
         /// </summary>
         public void Start()
         {
             LogMethodInfo();
 
-            this.state = State.Starting;
+            state = State.Starting;
 
             try
             {
-                Log.Info($"PosInfo:{GetPosInfoStr(this.DeviceId)}");
+                Log.Info($"PosInfo:{GetPosInfoStr(DeviceId)}");
 
                 Unsubscribe();
             }
             catch (Exception)
             {
-                this.Stop();
+                Stop();
 
                 throw;
             }
 
-            // The audit event is written before the state becomes Run, so no cheque can be
+            // The audit event is written before the state becomes Running, so no cheque can be
             // processed ahead of the start record.
             EfstaFrService.RegisterAudit(AuditEvent.CashRegisterStarted);
 
-            this.state = State.Run;
+            state = State.Running;
         }
 
         private static string GetPosInfoStr(Guid deviceId)
@@ -158,7 +158,7 @@ namespace Brarovo.Front.Api.EfstaFr
 
             EfstaFrService.RegisterAudit(AuditEvent.CashRegisterStopped);
 
-            this.state = State.Stopped;
+            state = State.Stopped;
         }
 
 
@@ -177,13 +177,13 @@ namespace Brarovo.Front.Api.EfstaFr
             Stop();
 
             var cashRegisterSettings = (CashRegisterSettings)newSettings;
-            this.settings = cashRegisterSettings;
-            ConfigService.UpdateEfrAddress(this.settings.GetHost(), this.settings.GetPort(), "cash register settings");
+            settings = cashRegisterSettings;
+            ConfigService.UpdateEfrAddress(settings.GetHost(), settings.GetPort(), "cash register settings");
 
-            Log.Info($"New settings:{this.settings.DumpToString()}");
+            Log.Info($"New settings:{settings.DumpToString()}");
             if (cashRegisterSettings.Autorun)
             {
-                this.Start();
+                Start();
             }
         }
 
@@ -196,7 +196,7 @@ namespace Brarovo.Front.Api.EfstaFr
 
         private void CheckState()
         {
-            if (this.state != State.Run)
+            if (state != State.Running)
             {
                 throw new DeviceException(EfstaFrResources.DeviceNotInitedError);
             }
@@ -209,7 +209,7 @@ namespace Brarovo.Front.Api.EfstaFr
         /// </summary>
         private void CheckDayShiftTimeout()
         {
-            var cashRegister = PluginContext.Operations.GetCashRegisterInfoById(this.DeviceId);
+            var cashRegister = PluginContext.Operations.GetCashRegisterInfoById(DeviceId);
             var cafeSession = PluginContext.Operations.TryGetCafeSessionByCashRegister(cashRegister) ?? throw new DeviceException(EfstaFrResources.CafeSessionIsClosedError);
 
             if (DateTime.Now - cafeSession.OpenTime > MaxCafeSessionDuration)
@@ -230,7 +230,7 @@ namespace Brarovo.Front.Api.EfstaFr
             if (chequeTask.PrepaymentIds.Count != 0)
             {
                 Log.Info($"Skip prepays ({string.Join(", ", chequeTask.PrepaymentIds)}) for order #{chequeTask.OrderNumber} ({chequeTask.OrderId}).");
-                return this.GetCashRegisterData();
+                return GetCashRegisterData();
             }
             var user = PluginContext.Operations.GetUserById(chequeTask.CashierId);
             var order = PluginContext.Operations.TryGetOrderById(chequeTask.OrderId);
@@ -239,7 +239,7 @@ namespace Brarovo.Front.Api.EfstaFr
             RootTransactionCompletion completion;
 
             // When the order can't be found by the task's id, the past order id saved by
-            // BeforeDoCheckAction is looked up instead. If no such record exists, orderIdStr is
+            // BeforeDoChequeAction is looked up instead. If no such record exists, orderIdStr is
             // null and new Guid throws.
             if (order == null)
             {
@@ -275,7 +275,7 @@ namespace Brarovo.Front.Api.EfstaFr
                     throw new DeviceException($"There is no stored transaction to return payment of order #{chequeTask.OrderNumber} ({order.Id}).");
                 }
 
-                string comment = null;
+                string reason = null;
 
                 if (viewManager != null)
                 {
@@ -284,17 +284,17 @@ namespace Brarovo.Front.Api.EfstaFr
                     // refund is aborted.
                     do
                     {
-                        comment = viewManager.ShowKeyboard(
+                        reason = viewManager.ShowKeyboard(
                         string.Format(EfstaFrResources.InputPaymentReturnReasonTitleFormat,
                             chequeTask.OrderNumber), "", false, 255, false, false);
 
-                        if (!string.IsNullOrWhiteSpace(comment))
+                        if (!string.IsNullOrWhiteSpace(reason))
                         {
                             break;
                         }
                     } while (viewManager.ShowYesNoPopup(EfstaFrResources.WarningTitle, EfstaFrResources.InputPaymentReturnReasonCancellationConfirmation));
 
-                    if (string.IsNullOrWhiteSpace(comment))
+                    if (string.IsNullOrWhiteSpace(reason))
                     {
                         Log.Warn($"Payment return canceled for order #{chequeTask.OrderNumber} ({chequeTask.OrderId}).");
                         throw new DeviceException(EfstaFrResources.PaymentReturnCanceled, chequeTask.OrderNumber);
@@ -308,7 +308,7 @@ namespace Brarovo.Front.Api.EfstaFr
                 // The parent transaction info comes from JSON stored at payment time, so
                 // TransactionInfo must stay compatible with what CreatePaymentTransaction wrote.
                 TransactionInfo parentTxInfo = JsonHelper.DeserializeFromJson<TransactionInfo>(transactionItem.TransactionInfo, true);
-                transaction = Factory.CreateOrderTransactionVoid(chequeTask, order, user, parentTxInfo, comment);
+                transaction = Factory.CreateOrderTransactionVoid(chequeTask, order, user, parentTxInfo, reason);
                 completion = EfstaFrService.RegisterVoid(transaction);
             }
 
@@ -318,9 +318,8 @@ namespace Brarovo.Front.Api.EfstaFr
 
             if (!chequeTask.IsRefund)
             {
-                var transact = new TransactionInfo(transaction, completion);
-                var serialized = JsonHelper.SerializeToJson(transact, true);
-                EfstaFrPlugin.DataStorage.CreatePaymentTransaction(order.Id, serialized);
+                var transactionInfoJson = JsonHelper.SerializeToJson(new TransactionInfo(transaction, completion), true);
+                EfstaFrPlugin.DataStorage.CreatePaymentTransaction(order.Id, transactionInfoJson);
             }
             else
             {
@@ -338,12 +337,11 @@ namespace Brarovo.Front.Api.EfstaFr
             }
 
             // В ЭВА доступен только порядковый номер чека в рамках смены.
-            int cheqNumber = int.Parse(completion.TraC.SimpleReceipt.DocumentNumber, NumberStyles.Integer, CultureInfo.InvariantCulture);
+            int documentNumber = int.Parse(completion.TraC.SimpleReceipt.DocumentNumber, NumberStyles.Integer, CultureInfo.InvariantCulture);
             // The shift-local receipt number goes into both cheque number fields. int.Parse throws
             // on a missing or non-numeric DocumentNumber, and by then the transaction is already
             // registered and stored.
-            var result = new CashRegisterResult(null, null, null, null, cheqNumber, cheqNumber, null, null, "", "", null);
-            return result;
+            return new CashRegisterResult(null, null, null, null, documentNumber, documentNumber, null, null, "", "", null);
         }
 
         public CashRegisterResult GetCashRegisterData()
@@ -351,9 +349,7 @@ namespace Brarovo.Front.Api.EfstaFr
             LogMethodInfo();
 
             // клиент при печати сам использует свои квадратные скобки, которые в нашем формате не нужны
-            var result = new CashRegisterResult(null, null, null, "", null, null, null, "", "", "", null);
-
-            return result;
+            return new CashRegisterResult(null, null, null, "", null, null, null, "", "", "", null);
         }
 
         /// <summary>
@@ -371,7 +367,7 @@ namespace Brarovo.Front.Api.EfstaFr
 
             if (cafeSession == null)
             {
-                cashRegister = PluginContext.Operations.GetCashRegisterInfoById(this.settings.DeviceId.Value);
+                cashRegister = PluginContext.Operations.GetCashRegisterInfoById(settings.DeviceId.Value);
                 session = PluginContext.Operations.TryGetCafeSessionByCashRegister(cashRegister) ?? throw new DeviceException(EfstaFrResources.CafeSessionIsClosedError);
             }
             else
@@ -404,7 +400,7 @@ namespace Brarovo.Front.Api.EfstaFr
             // PrinterUnavailable audit event and does not undo the close.
             PrintDocument(PluginContext.Operations.GetReportPrinter(), document, cashier);
 
-            return this.GetCashRegisterData();
+            return GetCashRegisterData();
         }
 
         public CashRegisterStatus GetCashRegisterStatus(GetCashRegisterStatusTask task)
@@ -422,7 +418,7 @@ namespace Brarovo.Front.Api.EfstaFr
 
             CheckState();
 
-            var cashRegister = PluginContext.Operations.GetCashRegisterInfoById(this.DeviceId);
+            var cashRegister = PluginContext.Operations.GetCashRegisterInfoById(DeviceId);
             Document document;
             try
             {
@@ -592,7 +588,7 @@ namespace Brarovo.Front.Api.EfstaFr
             }
             catch (Exception e)
             {
-                PluginContext.Log.Error($"Unexpected exception.", e);
+                PluginContext.Log.Error("Unexpected exception.", e);
             }
         }
     }

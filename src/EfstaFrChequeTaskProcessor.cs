@@ -24,7 +24,7 @@ namespace Brarovo.Front.Api.EfstaFr
 
         public bool IsPrimary => false;
 
-        public void AfterDoCheckAction(ChequeTask chequeTask, PostResult result, ICashRegisterInfo device, IViewManager viewManager)
+        public void AfterDoChequeAction(ChequeTask chequeTask, PostResult result, ICashRegisterInfo device, IViewManager viewManager)
         {
         }
 
@@ -53,7 +53,7 @@ namespace Brarovo.Front.Api.EfstaFr
         /// still find the order when the task's id no longer resolves. Returning null leaves the
         /// cheque action unchanged.
         /// </summary>
-        public BeforeDoCheckActionResult BeforeDoCheckAction(ChequeTask chequeTask, ICashRegisterInfo device, CashRegisterChequeExtensions chequeExtensions, IViewManager viewManager)
+        public BeforeDoChequeActionResult BeforeDoChequeAction(ChequeTask chequeTask, ICashRegisterInfo device, CashRegisterChequeExtensions chequeExtensions, IViewManager viewManager)
         {
             PluginContext.Operations.AddOrUpdateCustomData($"{EfstaFrCashRegister.LastOrderIdKey}{chequeTask.OrderId}", chequeExtensions.PastOrderId.ToString());
             return null;

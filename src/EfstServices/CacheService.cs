@@ -172,10 +172,10 @@ namespace Brarovo.Front.Api.EfstaFr.EfstServices
                             break;
                         case CachedOperationType.Configuration:
                             Log.Info($"{nameof(CacheService)}.{nameof(ResendCache)}. Trying to resend {nameof(CachedOperationType.Configuration)} ({operation.Index}).");
-                            var configure = JsonHelper.DeserializeFromJson<Configuration>(operation.OperationData);
+                            var configuration = JsonHelper.DeserializeFromJson<Configuration>(operation.OperationData);
                             try
                             {
-                                EfstaFrService.CheckError(EfstaFrService.Reconfigure(configure).Result);
+                                EfstaFrService.CheckError(EfstaFrService.Reconfigure(configuration).Result);
                             }
                             catch (Exception ex)
                             {

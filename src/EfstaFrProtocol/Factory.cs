@@ -238,10 +238,10 @@ namespace Brarovo.Front.Api.EfstaFr.EfstaFrProtocol
         /// inverted for Amt. For example, a discount of 5 on a cost of 50 gives an Amt of -5 and a
         /// Prc of -10. A cost of zero makes the decimal division throw.
         /// </summary>
-        private static PositionLine CreateDiscountLine(string lineIndex, decimal discountSum, decimal orderEntryCost) => new PositionLine
+        private static PositionLine CreateDiscountLine(string positionNumber, decimal discountSum, decimal orderEntryCost) => new PositionLine
 		{
 			Type = PositionType.Mod,
-			PositionNumber = lineIndex,
+			PositionNumber = positionNumber,
 			Description = discountSum > 0 ? EfstaFrResources.Discount : EfstaFrResources.Increase,
 			Amount = OrderHelpers.ToMoneyString(-discountSum),
 			Percent = OrderHelpers.ToMoneyString(-discountSum / orderEntryCost * 100)

@@ -67,14 +67,14 @@ namespace Brarovo.Front.Api.EfstaFr.EfstaFrProtocol
 		public PositionLine() { }
 
         // Для созданиия позиции на основе продукта.
-        protected PositionLine(IProduct product, decimal cost, decimal? amount, decimal? price, decimal? taxPercent, int lineIndex = 0)
+        protected PositionLine(IProduct product, decimal cost, decimal? quantity, decimal? price, decimal? taxPercent, int lineIndex = 0)
         {
             // The number set here is later replaced by sequential numbering in the factory.
             Type = PositionType.Pos;
             PositionNumber = lineIndex.ToString();
             Description = product.Name;
             Amount = cost.ToMoneyString();
-            Quantity = amount?.ToQuantityString();
+            Quantity = quantity?.ToQuantityString();
             Price = price?.ToMoneyString();
             TaxGroup = GetTaxGroup(taxPercent);
         }

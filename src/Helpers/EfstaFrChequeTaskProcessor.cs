@@ -68,7 +68,7 @@ namespace Brarovo.Front.Api.EfstaFr.Helpers
             // Stores the past order id under the key "LastOrderId_" plus the order id. For order
             // 42 with past order 7, the key is "LastOrderId_42" and the value is "7". A later
             // cheque for the same order overwrites the earlier value.
-            PluginContext.Operations.AddOrUpdateCustomData($"{"LastOrderId_"}{chequeTask.OrderId}", chequeExtensions.PastOrderId.ToString());
+            PluginContext.Operations.AddOrUpdateCustomData($"{EfstaFrCashRegister.LastOrderIdKey}{chequeTask.OrderId}", chequeExtensions.PastOrderId.ToString());
             // Returning null passes no result back to the host for this cheque action.
             return null;
         }

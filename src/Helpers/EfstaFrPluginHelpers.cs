@@ -9,7 +9,7 @@ using Brarovo.Front.Api.Data.Organization;
 
 namespace Brarovo.Front.Api.EfstaFr.Helpers
 {
-    internal static class EfstaFRPluginHelpers
+    internal static class EfstaFrPluginHelpers
     {
         /// <summary>
         /// Подписки на события.

@@ -10,11 +10,11 @@ namespace Brarovo.Front.Api.EfstaFr.Helpers
         {
             if (aggregateException == null) return;
 
-            var exception = ExceptionDispatchInfo.Capture(aggregateException.GetBaseException());
+            var dispatchInfo = ExceptionDispatchInfo.Capture(aggregateException.GetBaseException());
 
             // Post runs Throw on the main synchronization context, so the base exception surfaces
             // there with its original stack trace. The faulting task itself has already ended.
-            EfstaFrPlugin.MainSynchronizationContext.Post(ex => ((ExceptionDispatchInfo) ex).Throw(), exception);
+            EfstaFrPlugin.MainSynchronizationContext.Post(ex => ((ExceptionDispatchInfo) ex).Throw(), dispatchInfo);
         }
 
         /// <summary>

@@ -47,9 +47,7 @@ namespace Brarovo.Front.Api.EfstaFr.Helpers
             // Only the first table of the order is used; an order with no tables has no section.
             // SingleOrDefault throws if more than one section of the group contains that table,
             // and returns null if none does.
-            var terminalSection = sections.SingleOrDefault(s => s.Tables.Contains(order.Tables.FirstOrDefault()));
-
-            return terminalSection;
+            return sections.SingleOrDefault(s => s.Tables.Contains(order.Tables.FirstOrDefault()));
         }
 
         public static string GetFriendlyName(this IOrder order)
@@ -163,9 +161,9 @@ namespace Brarovo.Front.Api.EfstaFr.Helpers
 
                     // Throwing OperationCanceledException from a Before notification makes the
                     // front cancel the bill; the message is what the user sees.
-                    throw new OperationCanceledException(string.Format(
+                    throw new OperationCanceledException(
                         EfstaFrResources.UnexpectedErrorOccurred + Environment.NewLine +
-                        string.Format(EfstaFrResources.DuplicateBillCanceled, x.order.Number)));
+                        string.Format(EfstaFrResources.DuplicateBillCanceled, x.order.Number));
             }
         }
 
@@ -185,13 +183,13 @@ namespace Brarovo.Front.Api.EfstaFr.Helpers
             LogMethodInfo($"{nameof(BeforeOrderBillOriginal)}. Order #{x.order.Number} ({x.order.Id}).");
 
             Transaction transaction;
-            RootTransactionCompletion complete;
+            RootTransactionCompletion completion;
             try
             {
                 transaction = Factory.CreateOrderBill(x.order, x.user);
 
-                complete = EfstaFrService.Register(transaction);
-                EfstaFrService.CheckError(complete.TraC.Result);
+                completion = EfstaFrService.Register(transaction);
+                EfstaFrService.CheckError(completion.TraC.Result);
             }
             catch (Exception ex)
             {
@@ -200,7 +198,7 @@ namespace Brarovo.Front.Api.EfstaFr.Helpers
                 throw new OperationCanceledException(ex.Message);
             }
 
-            string transactionInfoAsJson = JsonHelper.SerializeToJson(new TransactionInfo(transaction, complete), true);
+            string transactionInfoAsJson = JsonHelper.SerializeToJson(new TransactionInfo(transaction, completion), true);
             try
             {
                 // The order is reloaded by id before writing, because the notification's copy may
@@ -227,7 +225,7 @@ namespace Brarovo.Front.Api.EfstaFr.Helpers
             var printer = PluginContext.Operations.TryGetBillPrinter(x.order.GetFirstSectionOrDefault(), true);
             if (printer != null)
             {
-                string docBody = PrintDocumentGenerator.GenerateBillDocument(transaction, complete, x.order);
+                string docBody = PrintDocumentGenerator.GenerateBillDocument(transaction, completion, x.order);
                 EfstaFrCashRegister.PrintDocument(printer, docBody, x.user);
             }
         }
@@ -277,22 +275,20 @@ namespace Brarovo.Front.Api.EfstaFr.Helpers
 
             // The stored original transaction is passed to the duplicate factory so the reprint
             // refers back to it.
-            var t = JsonHelper.DeserializeFromJson<TransactionInfo>(transactionInfoAsJson, true);
+            var transactionInfo = JsonHelper.DeserializeFromJson<TransactionInfo>(transactionInfoAsJson, true);
 
             Transaction transaction;
-            RootTransactionCompletion complete;
+            RootTransactionCompletion completion;
             try
             {
                 // This is a freshly built bill for printing only; what is registered with the
                 // service is the duplicate transaction.
                 transaction = Factory.CreateOrderBill(x.order, x.user);
 
-                RootTransactionCompletion complete1 = EfstaFrService.Register(Factory.CreateOrderBillDuplicate(x.order, x.user, t, reason));
-
-                complete = complete1;
+                completion = EfstaFrService.Register(Factory.CreateOrderBillDuplicate(x.order, x.user, transactionInfo, reason));
                 // Completion is assigned before the check, but an error here still leaves the
                 // method through the catch below.
-                EfstaFrService.CheckError(complete1.TraC.Result);
+                EfstaFrService.CheckError(completion.TraC.Result);
             }
             catch (Exception ex)
             {
@@ -301,7 +297,7 @@ namespace Brarovo.Front.Api.EfstaFr.Helpers
 
             // Single throws if the service response has no ReprintCnt tag or more than one, and
             // this happens outside the try block, so it is not turned into a cancellation.
-            string dupCount = complete.TraC.FiscalData.FiscalTag.Single(tag => tag.Name == "ReprintCnt").Value;
+            string dupCount = completion.TraC.FiscalData.FiscalTag.Single(tag => tag.Name == "ReprintCnt").Value;
             // The audit event records the reprint count from the fiscal response together with the
             // order number.
             EfstaFrService.RegisterAudit(AuditEvent.BillChequeDuplicate, x.user, dupCount, x.order.Number);
@@ -309,7 +305,7 @@ namespace Brarovo.Front.Api.EfstaFr.Helpers
             var printer = PluginContext.Operations.TryGetBillPrinter(x.order.GetFirstSectionOrDefault(), true);
             if (printer != null)
             {
-                string docBody = PrintDocumentGenerator.GenerateBillDocument(transaction, complete, x.order);
+                string docBody = PrintDocumentGenerator.GenerateBillDocument(transaction, completion, x.order);
                 EfstaFrCashRegister.PrintDocument(printer, docBody, x.user);
             }
         }

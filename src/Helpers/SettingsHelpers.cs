@@ -98,13 +98,10 @@ namespace Brarovo.Front.Api.EfstaFr.Helpers
         public static int GetPort(this CashRegisterSettings settings)
         {
             // A missing number value falls back to 5618. The cast truncates any fractional part.
-            return (int)settings.GetCustomSetting(DefaultPort).Value.GetValueOrDefault(SettingsHelpers.DefaultPortNumber);
+            return (int)settings.GetCustomSetting(DefaultPort).Value.GetValueOrDefault(DefaultPortNumber);
         }
 
-        /// <summary>
-        /// Reads the receipt popup flag, not the fiscal receipt flag.
-        /// </summary>
-        public static bool NeedPrint(this CashRegisterSettings settings)
+        public static bool NeedPrintReceiptPopup(this CashRegisterSettings settings)
         {
             return settings.GetCustomSetting(PrintReceiptPopup).Value;
         }

@@ -18,9 +18,9 @@ namespace Brarovo.Front.Api.EfstaFr.ItemFactory
     /// <summary>
     /// Returns a sequence so every item type has the same factory shape.
     /// </summary>
-    internal static IEnumerable<PositionLine> FromOrderRootItem(IOrderServiceItem orderService)
+    internal static IEnumerable<PositionLine> FromOrderRootItem(IOrderServiceItem serviceItem)
     {
-      yield return new ServicePositionLine(orderService);
+      yield return new ServicePositionLine(serviceItem);
     }
   }
 }

@@ -26,7 +26,7 @@ namespace Brarovo.Front.Api.EfstaFr.LocalStorage
     public string Host { get; set; } = "localhost";
 
     [XmlElement]
-    public int Port { get; set; } = 5618;
+    public int Port { get; set; } = SettingsHelpers.DefaultPortNumber;
 
     [XmlElement]
     public string LastAppVersion { get; set; }

@@ -15,8 +15,8 @@ namespace Brarovo.Front.Api.EfstaFr.LocalStorage
     private Table<PaymentTransactionEntityItem> PaymentTransactions => GetTable<PaymentTransactionEntityItem>();
     private Table<CachedOperationEntityItem> CachedOperations => GetTable<CachedOperationEntityItem>();
 
-    public StorageDataContext(SqlCeConnection fileOrServerOrConnection)
-      : base(fileOrServerOrConnection)
+    public StorageDataContext(SqlCeConnection connection)
+      : base(connection)
     {
     }
 
@@ -24,10 +24,10 @@ namespace Brarovo.Front.Api.EfstaFr.LocalStorage
     /// Keyed by order; lookup and removal use SingleOrDefault, so a second row for the same order
     /// makes both of them throw.
     /// </summary>
-    public void CreatePaymentTransaction(Guid orderId, string transactionInfo, string documentJsn) =>
+    public void CreatePaymentTransaction(Guid orderId, string transactionInfo, string documentJson) =>
       ExecuteDatabaseOperation(() =>
       {
-        var paymentTransaction = new PaymentTransactionEntityItem(orderId, transactionInfo, documentJsn);
+        var paymentTransaction = new PaymentTransactionEntityItem(orderId, transactionInfo, documentJson);
         PaymentTransactions.InsertOnSubmit(paymentTransaction);
         SubmitChanges();
       });

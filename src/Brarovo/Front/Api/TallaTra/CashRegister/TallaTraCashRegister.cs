@@ -129,11 +129,8 @@ namespace Brarovo.Front.Api.TallaTra.CashRegister
             TallaTraService.RegisterAudit(
 				AuditEvent.CafeSessionClosed,
 				cashier,
-				new object[]
-				{
-					actualCafeSession.Number,
-					actualCafeSession.OpenTime.ToCustomString()
-				});
+				actualCafeSession.Number,
+				actualCafeSession.OpenTime.ToCustomString());
 
 			PrintDocument(PluginContext.Operations.GetReportPrinter(), document, cashier);
 
@@ -244,8 +241,7 @@ namespace Brarovo.Front.Api.TallaTra.CashRegister
                 return GetCashRegisterData();
             }
 
-            var cashierId = chequeTask.CashierId;
-            var cashier = PluginContext.Operations.GetUserById(cashierId);
+            var cashier = PluginContext.Operations.GetUserById(chequeTask.CashierId);
             var order = PluginContext.Operations.TryGetOrderById(chequeTask.OrderId);
             if (order == null)
             {
@@ -279,7 +275,7 @@ namespace Brarovo.Front.Api.TallaTra.CashRegister
         {
             // When the settings ask for it, the cashier's popup answer becomes the button state.
             // Otherwise the button's current state decides on its own.
-            if (DeviceSettings.NeedPrint())
+            if (DeviceSettings.NeedPrintReceiptPopup())
             {
                 PrintFiscalChequeButton.Instance.SetButtonState(
                     viewManager.ShowOkCancelPopup(
@@ -296,7 +292,7 @@ namespace Brarovo.Front.Api.TallaTra.CashRegister
         {
             // The bill printer of the order's first section is tried first, then the receipt
             // printer. If neither exists, printing is skipped silently.
-            var printer = PluginContext.Operations.TryGetBillPrinter(OrderHelpers.GetFirstSectionOrDefault(order), true)
+            var printer = PluginContext.Operations.TryGetBillPrinter(order.GetFirstSectionOrDefault(), true)
                           ?? PluginContext.Operations.TryGetReceiptChequePrinter(true);
             if (printer != null)
             {
