@@ -32,11 +32,6 @@ namespace Brarovo.Front.Api.EfstaFr.Interfaces
         /// <summary>
         /// Сохранить настройки
         /// </summary>
-        void Save();
-
-        /// <summary>
-        /// Сохранить изменённую конфигурацию
-        /// </summary>
         Config Save(Config config);
     }
 }

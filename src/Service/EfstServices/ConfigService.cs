@@ -48,15 +48,9 @@ namespace Brarovo.Front.Api.EfstaFr.Service.EfstServices
 
         /// <summary>
         /// Every read reloads or recreates the file, so callers that edit a returned instance must
-        /// pass that same instance to Save; Save() with no argument writes back whatever is freshly
-        /// read.
+        /// pass that same instance to Save.
         /// </summary>
         public Config Config => LoadOrCreate();
-
-        public void Save()
-        {
-            Save(Config);
-        }
 
         private Config LoadOrCreate()
         {
